@@ -1,8 +1,6 @@
-using Galvelin.Common.Logger;
 using Galvelin.Common.Settings;
 using Galvelin.Common.Settings.Storage;
 using Galvelin.Common.Version;
-using Galvelin.Connectivity.Core.Extensions;
 using Galvelin.Connectivity.Core.Settings;
 using Galvelin.Connectivity.Core.Settings.Storage;
 

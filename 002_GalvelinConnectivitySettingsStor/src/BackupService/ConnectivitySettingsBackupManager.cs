@@ -1,7 +1,5 @@
 using System.IO;
 using Galvelin.Common.Settings;
-using Galvelin.Common.Settings.Conversion;
-using Galvelin.Common.Settings.Conversion.Converters;
 using Galvelin.Common.Settings.Storage;
 using Galvelin.Common.Templates;
 using Galvelin.Common.Version;
