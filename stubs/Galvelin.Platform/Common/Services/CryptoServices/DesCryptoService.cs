@@ -1,0 +1,12 @@
+// Stand-in for the Galvelin.Common crypto services: the DES cipher. No key and no decoder in this build.
+namespace Galvelin.Common.Services.CryptoServices
+{
+    public class DesCryptoService : ICryptoService
+    {
+        /// <summary>Always throws NotSupportedException: decryption is not available in this build.</summary>
+        public string Decrypt(string cipherText)
+        {
+            throw CryptoNotAvailable.For(nameof(DesCryptoService));
+        }
+    }
+}
