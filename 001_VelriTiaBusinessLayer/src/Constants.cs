@@ -63,3 +63,27 @@ namespace VelriTia.BusinessLayer
         fsFailedUnlicensed = 3
     }
 }
+
+namespace VelriTia.BusinessLayer
+{
+    using System.Collections.Generic;
+
+    public static class Constants
+    {
+        /// <summary>
+        /// Maps the logical field names that ValidationReportCsvRepository reads to the column
+        /// titles of the validation report, the same titles that GetValidationReportAsCsv writes.
+        /// </summary>
+        public static readonly IDictionary<string, string> FIELD_TYPE_BY_FIELD_VALUE_SHAFAFIYA_MAPPER = new Dictionary<string, string>
+        {
+            { "Transaction", "Transaction" },
+            { "Type", "Type" },
+            { "RuleId", "RuleID" },
+            { "ObjectName", "Object Name" },
+            { "FieldName", "HAAD Field" },
+            { "FieldValue", "Field Value" },
+            { "AdditionalReference", "Additional Reference" },
+            { "ErrorText", "Error Text" }
+        };
+    }
+}

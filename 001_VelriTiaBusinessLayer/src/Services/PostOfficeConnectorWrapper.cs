@@ -50,6 +50,11 @@ namespace VelriTia.BusinessLayer.Services
             return connector != null ? ((IDrgConnector)connector).AddDrgToEClaim(login, request) : throw new ArgumentException();
         }
 
+        public Galvelin.Connectivity.Core.Connectors.WebServices.Entities.BaseResponse SetTransactionDownloaded(PostOfficeLogin login, string fileId)
+        {
+            return this.CreateConnector(login.PostOfficeType).SetTransactionDownloaded(login, fileId);
+        }
+
         public IPostOfficeConnector CreateConnector(PostOfficeEnvironmentTypeEnum postOfficeEnvironmentType)
         {
             // Every connector gets a five-minute timeout and the connectivity settings read from

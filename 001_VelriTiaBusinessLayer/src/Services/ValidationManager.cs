@@ -2,7 +2,6 @@ using System.Linq;
 using Galvelin.Common.Extensions;
 using Galvelin.Common.Licensing.Services.Contracts;
 using Galvelin.Common.Templates;
-using Galvelin.Common.Templates.Mvp;
 using Galvelin.Connect;
 using Galvelin.Connect.Transactions;
 using VelriTia.BusinessLayer.Entities;

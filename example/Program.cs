@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Galvelin.Connect;
+using Galvelin.Connect.Messenger;
+using VelriTia.BusinessLayer;
+
+namespace VelriTia.Example
+{
+    /// <summary>
+    /// A caller of the business layer: uploads files, downloads what waits for the stored logins,
+    /// and opens the login dialogs.
+    /// </summary>
+    internal static class Program
+    {
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            if (args.Length == 1 && args[0] == "logins")
+            {
+                return Logins();
+            }
+
+            if (args.Length >= 3 && args[0] == "upload")
+            {
+                return Upload(ParseEnvironment(args[1]), args.Skip(2).ToArray());
+            }
+
+            if (args.Length == 3 && args[0] == "download")
+            {
+                return Download(ParseEnvironment(args[1]), args[2]);
+            }
+
+            Console.WriteLine("usage: upload ENVIRONMENT FILE... | download ENVIRONMENT FOLDER | logins");
+            Console.WriteLine("environments: " + string.Join(", ", Enum.GetNames(typeof(PostOfficeEnvironmentTypeEnum))));
+            return 2;
+        }
+
+        private static PostOfficeEnvironmentTypeEnum ParseEnvironment(string name)
+        {
+            return (PostOfficeEnvironmentTypeEnum)Enum.Parse(typeof(PostOfficeEnvironmentTypeEnum), name, true);
+        }
+
+        private static int Upload(PostOfficeEnvironmentTypeEnum environment, string[] fileNames)
+        {
+            var licenseManager = new GMessengerFactory().CreateLicenseManager();
+            var manager = GMessengerFactory.CreateUploadMessengerObject(licenseManager, out var status);
+            if (status != GMessengerStatus.SUCCESS)
+            {
+                Console.WriteLine(status);
+                return 1;
+            }
+
+            var files = new Dictionary<int, GMFile>();
+            foreach (var fileName in fileNames)
+            {
+                var file = GMFile.GetPostOfficeFile(files.Count.ToString(), Path.GetFullPath(fileName), environment);
+                if (file == null)
+                {
+                    Console.WriteLine($"{fileName}: not a transaction file");
+                    continue;
+                }
+
+                files.Add(files.Count, file);
+            }
+
+            status = manager.UploadEClaimFiles(files, environment, null);
+            Console.WriteLine($"Upload: {status} {manager.LastError}");
+            foreach (var file in manager.Files.Values)
+            {
+                Console.WriteLine($"{Path.GetFileName(file.FullFileName)}: {file.Status}");
+                if (file.Status == GMFileStatus.fsSuccess)
+                {
+                    Console.WriteLine($"  sent to {file.SentFolder}");
+                }
+
+                if (!string.IsNullOrEmpty(file.ErrorDescription))
+                {
+                    Console.WriteLine($"  error: {file.ErrorDescription}");
+                }
+
+                if (!string.IsNullOrEmpty(file.ErrorReportFileName))
+                {
+                    Console.WriteLine($"  report: {file.ErrorReportFileName}");
+                }
+            }
+
+            return status == GMessengerStatus.SUCCESS ? 0 : 1;
+        }
+
+        private static int Download(PostOfficeEnvironmentTypeEnum environment, string folder)
+        {
+            var licenseManager = new GMessengerFactory().CreateLicenseManager();
+            var manager = GMessengerFactory.CreateDownloadMessengerObject(licenseManager, out var status);
+            if (status != GMessengerStatus.SUCCESS)
+            {
+                Console.WriteLine(status);
+                return 1;
+            }
+
+            status = manager.GetFileNamesToDownload(Path.GetFullPath(folder), null, environment, null);
+            Console.WriteLine($"Search: {status} {manager.LastError}, {manager.TotalFoundFiles} file(s) found");
+            if (status != GMessengerStatus.SUCCESS || manager.Files.Count == 0)
+            {
+                return status == GMessengerStatus.SUCCESS ? 0 : 1;
+            }
+
+            foreach (var file in manager.Files.Values)
+            {
+                file.ToDownload = true;
+            }
+
+            status = manager.DownloadEClaims(environment);
+            Console.WriteLine($"Download: {status} {manager.LastError}");
+            foreach (var file in manager.Files.Values)
+            {
+                Console.WriteLine($"{file.Id}: {file.Status} {file.FullFileName} {file.ErrorDescription}");
+            }
+
+            return status == GMessengerStatus.SUCCESS ? 0 : 1;
+        }
+
+        private static int Logins()
+        {
+            if (!GlobalSettings.HasPostOfficeCredentials())
+            {
+                return GMLoginManager.LoginDetailsExist(true) ? 0 : 1;
+            }
+
+            using (var dialog = new GMViewAllCredentials())
+            {
+                return dialog.ShowDialog() == DialogResult.OK ? 0 : 1;
+            }
+        }
+    }
+}
