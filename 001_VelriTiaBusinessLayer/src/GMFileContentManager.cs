@@ -94,7 +94,7 @@ namespace VelriTia.BusinessLayer
 
                 if (file.PostOfficeTransaction.TransactionType == TransactionTypeEnum.DoH_ClaimSubmission || file.PostOfficeTransaction.TransactionType == TransactionTypeEnum.DoH_PersonRegister)
                 {
-                    if (GlobalSettings.DefaultVatForClaimSubmission.HasValue)
+                    if (file.PostOfficeTransaction.TransactionType == TransactionTypeEnum.DoH_ClaimSubmission ? GlobalSettings.DefaultVatForClaimSubmission.HasValue : GlobalSettings.DefaultVatForPersonRegister.HasValue)
                     {
                         foreach (DohRootObject rootObject in doh.RootObjects)
                         {
@@ -336,9 +336,7 @@ namespace VelriTia.BusinessLayer
                 }
 
                 // Runs for every contract, including ones skipped by the pro-rata step above, so
-                // VAT always follows the collected premium as it stands now. Note this uses
-                // DefaultVatForPersonRegister, although the caller only checks
-                // DefaultVatForClaimSubmission.
+                // VAT always follows the collected premium as it stands now.
                 decimal? vat = contract.CollectedPremium * GlobalSettings.DefaultVatForPersonRegister;
                 if (vat.HasValue)
                 {
