@@ -27,7 +27,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Builders
         /// <summary>The connector of the environment; a HAAD environment's connector is also an IDrgConnector.</summary>
         public IPostOfficeConnector BuildWithCustomConnectivitySettings(IConnectivitySettings connectivitySettings)
         {
-            return PostOfficeFamilies.IsHaad(_postOfficeEnvironmentType)
+            return Galvelin.Connect.Services.XmlEnvironmentFactory.IsHaad(_postOfficeEnvironmentType)
                 ? new HaadFolderPostOfficeConnector(_postOfficeEnvironmentType, _timeout, connectivitySettings)
                 : new FolderPostOfficeConnector(_postOfficeEnvironmentType, _timeout, connectivitySettings);
         }

@@ -81,7 +81,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.PostOffices
         /// <summary>Answers OK with the claim's DRG data echoed, for a login of a HAAD environment.</summary>
         public AddDrgResponse AddDrgToEClaim(PostOfficeLogin login, AddDrgRequest request)
         {
-            if (login == null || !PostOfficeFamilies.IsHaad(login.PostOfficeType))
+            if (login == null || !Galvelin.Connect.Services.XmlEnvironmentFactory.IsHaad(login.PostOfficeType))
             {
                 return new AddDrgResponse { ResponseCode = ResponseCodeEnum.InvalidParameters, ErrorMessage = "DRG data is taken only for a login of a HAAD environment." };
             }
@@ -157,29 +157,6 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.PostOffices
                 PersonalProfileDataBatch = batch,
                 ErrorMessages = new List<string>()
             };
-        }
-    }
-
-    /// <summary>
-    /// The environment families of the post office.
-    /// </summary>
-    internal static class PostOfficeFamilies
-    {
-        /// <summary>The HAAD (DoH) environments.</summary>
-        public static bool IsHaad(PostOfficeEnvironmentTypeEnum environment)
-        {
-            switch (environment)
-            {
-                case PostOfficeEnvironmentTypeEnum.Haad:
-                case PostOfficeEnvironmentTypeEnum.Moh:
-                case PostOfficeEnvironmentTypeEnum.AlAinMedClaim:
-                case PostOfficeEnvironmentTypeEnum.Jafza:
-                case PostOfficeEnvironmentTypeEnum.Test:
-                case PostOfficeEnvironmentTypeEnum.MohCustomTest:
-                    return true;
-                default:
-                    return false;
-            }
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Galvelin.Connect.Services
             return IsKsa(postOfficeEnvironmentType) ? new KsaXmlGeneratorFactory() : (XmlGeneratorFactory)new DhaXmlGeneratorFactory();
         }
 
-        private static bool IsHaad(PostOfficeEnvironmentTypeEnum environment)
+        internal static bool IsHaad(PostOfficeEnvironmentTypeEnum environment)
         {
             switch (environment)
             {
