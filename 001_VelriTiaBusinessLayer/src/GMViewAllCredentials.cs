@@ -136,10 +136,14 @@ namespace VelriTia.BusinessLayer
                 if (string.IsNullOrWhiteSpace(login.PostOfficeType.ToPostOfficeEnvironmentTypeAsString()))
 					continue;
 
-                this.gridPostOfficeCredentials.Rows.Add(
+                // The cells are filled before the row is added: Mono selects the first row as it is
+                // added, and SelectionChanged reads its values.
+                var row = new DataGridViewRow();
+                row.CreateCells(this.gridPostOfficeCredentials,
                     login.Name,
                     string.Join(", ", login.Licenses),
                     login.PostOfficeType.ToPostOfficeEnvironmentTypeAsString());
+                this.gridPostOfficeCredentials.Rows.Add(row);
 			}
 
             this.gridPostOfficeCredentials.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
