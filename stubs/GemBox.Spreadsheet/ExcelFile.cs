@@ -10,13 +10,13 @@ namespace GemBox.Spreadsheet
     /// <summary>A workbook. Only CSV loading is supported: the text becomes one worksheet.</summary>
     public sealed class ExcelFile
     {
-        private ExcelFile(ExcelWorksheetCollection worksheets)
+        private ExcelFile(ExcelCollection<ExcelWorksheet> worksheets)
         {
             Worksheets = worksheets;
         }
 
         /// <summary>The worksheets of the workbook (one for CSV).</summary>
-        public ExcelWorksheetCollection Worksheets { get; }
+        public ExcelCollection<ExcelWorksheet> Worksheets { get; }
 
         /// <summary>
         /// Loads CSV text from the stream: fields separated by commas, records by CR, LF or CRLF,
@@ -55,11 +55,11 @@ namespace GemBox.Spreadsheet
                     cells.Add(new ExcelCell(ToCellValue(field, csvOptions.ParseNumbers)));
                 }
 
-                rows.Add(new ExcelRow(new ExcelCellCollection(cells)));
+                rows.Add(new ExcelRow(new ExcelCollection<ExcelCell>(cells, () => new ExcelCell(null))));
             }
 
-            var worksheet = new ExcelWorksheet("Sheet1", new ExcelRowCollection(rows));
-            return new ExcelFile(new ExcelWorksheetCollection(new List<ExcelWorksheet> { worksheet }));
+            var worksheet = new ExcelWorksheet("Sheet1", new ExcelCollection<ExcelRow>(rows, () => new ExcelRow(new ExcelCollection<ExcelCell>(new List<ExcelCell>(), () => new ExcelCell(null)))));
+            return new ExcelFile(new ExcelCollection<ExcelWorksheet>(new List<ExcelWorksheet> { worksheet }));
         }
 
         private static object ToCellValue(string field, bool parseNumbers)
