@@ -72,12 +72,16 @@ namespace Galvelin.Connectivity.Settings.Storage.File.Xml
         {
             // Converts the in-memory settings to the version the storage already has, so saving
             // never changes the file's version.
+            // The converted storage may wrap the same settings as this one, so the stored values
+            // are copied before converting.
+            var stored = new XmlStorage(this.Storage);
             var storage = this._settingsConverter.Convert(ConnectivitySettings, this.Storage.Version);
 
             // merge existing in the storage settings with the new one when it is the same version
             if (this.Storage.Version == 2)
             {
-                this.Storage.Merge(storage);
+                stored.Merge(storage);
+                this.Storage.Merge(stored);
             }
 
             this.Storage.SaveToStorage();

@@ -140,15 +140,13 @@ namespace Galvelin.Connectivity.Settings.Storage.File.Xml
         }
         
         /// <summary>
-        /// Case-insensitive replacement lowers any "true"/"false" text, including inside the JSON
-        /// strings, because XmlSerializer accepts only lowercase booleans. For example, "True"
-        /// becomes "true".
+        /// Lowers a whole element value of "true"/"false" in any case, because XmlSerializer accepts
+        /// only lowercase booleans; text inside the JSON strings stays. For example, an IsDebug
+        /// element holding "True" holds "true" afterwards.
         /// </summary>
         private static string NormalizeBooleanValues(string content)
         {
-            var normalizedContent = Regex.Replace(content, @"True", @"true", RegexOptions.IgnoreCase);
-            normalizedContent = Regex.Replace(normalizedContent, @"False", @"false", RegexOptions.IgnoreCase);
-            return normalizedContent;
+            return Regex.Replace(content, @">\s*(true|false)\s*</", m => m.Value.ToLowerInvariant(), RegexOptions.IgnoreCase);
         }
         
         /// <summary>

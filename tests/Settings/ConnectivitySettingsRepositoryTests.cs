@@ -81,6 +81,21 @@ namespace VelriTia.Tests.Settings
         }
 
         [Fact]
+        public void SaveKeepsTheFileValuesThatTheModelDoesNotHold()
+        {
+            SettingsFiles.Reset("<Settings><SettingsVersion>2</SettingsVersion>" +
+                "<LoginsSettings>{\"Logins\":[{\"PostOfficeEnvironment\":\"Haad\",\"Login\":\"clinic\",\"Password\":\"p1\"}]}</LoginsSettings>" +
+                "<AdditionalSettings>{\"Culture\":\"ar-AE\"}</AdditionalSettings></Settings>");
+            var repository = Read();
+            repository.ConnectivitySettings.LoginsSettings.Logins.Single().Password = "p2";
+
+            repository.SaveToRepository();
+
+            Assert.Equal("p2", Read().ConnectivitySettings.LoginsSettings.Logins.Single().Password);
+            Assert.Contains("\"Culture\": \"ar-AE\"", File.ReadAllText(SettingsFiles.PublicFile));
+        }
+
+        [Fact]
         public void PatchingVersion1BacksUpAndKeepsEveryLogin()
         {
             SettingsFiles.Reset(VERSION_1_FILE);
@@ -135,15 +150,18 @@ namespace VelriTia.Tests.Settings
         {
             var repository = new XmlConnectivitySettingsFileRepository();
             var settings = new ConnectivitySettings();
-            settings.LoginsSettings.Add(new PostOfficeLogin(PostOfficeEnvironmentTypeEnum.DhaTest, "dha", "pw").SetLicenses("D001"));
+            settings.LoginsSettings.Add(new PostOfficeLogin(PostOfficeEnvironmentTypeEnum.DhaTest, "TrueCare Clinic", "FalseStart#9").SetLicenses("D001"));
             settings.ProxySettings.IsProxyDisabled = false;
+            settings.IsDebug = true;
 
             repository.Save(settings);
 
             Assert.EndsWith("Connectivity.xml.settings", repository.FilePath);
             Assert.True(File.Exists(repository.FilePath));
             var read = repository.Read();
-            Assert.Equal("dha", read.LoginsSettings.Logins.Single().Name);
+            Assert.Equal("TrueCare Clinic", read.LoginsSettings.Logins.Single().Name);
+            Assert.Equal("FalseStart#9", read.LoginsSettings.Logins.Single().Password);
+            Assert.True(read.IsDebug);
             Assert.Equal(new[] { "D001" }, read.LoginsSettings.Logins.Single().Licenses);
             Assert.False(read.ProxySettings.IsProxyDisabled);
             File.Delete(repository.FilePath);

@@ -68,12 +68,9 @@ namespace Galvelin.Connectivity.Settings.Storage.File.Xml.Converters
             var logins = LoginsSettingsConverter.ToJson(settings.LoginsSettings, toVersion);
             var proxy = ProxySettingsConverter.ToJson(settings.ProxySettings);
             var wcs = WebServiceSettingsConverter.ToJson(settings.WebServiceSettings);
-            // Additional settings are always written as an empty JSON object; a merge in the
-            // repository keeps the values already in the file.
+            // Additional settings are always written as an empty JSON object.
             var other = "{}";
 
-            // The storage comes from the factory, so with the default factory these writes go
-            // straight into the shared application settings.
             var storage = this._storageFactory.Create();
             storage.Version = toVersion;
             storage.IsDebug = settings.IsDebug;
