@@ -4,6 +4,7 @@ using System.Text;
 using System.Xml.Linq;
 
 using Galvelin.Common.Services;
+using Galvelin.Common.Services.ZipArchivingService;
 using Galvelin.Connect;
 using Galvelin.Connect.Messenger;
 using Galvelin.Connect.Services;
@@ -456,11 +457,16 @@ namespace VelriTia.BusinessLayer
 
         public static bool IsMemberRegisterTransaction(byte[] fileContent)
         {
-            // Null content is not a member register. Content that is not valid XML makes Load
-            // throw.
+            // Null content is not a member register. A zip's single entry is read; other content
+            // that is not valid XML makes Load throw.
             if (fileContent == null)
             {
                 return false;
+            }
+
+            if (fileContent.Length > 3 && fileContent[0] == 'P' && fileContent[1] == 'K' && fileContent[2] == 3 && fileContent[3] == 4)
+            {
+                fileContent = ZipArchivingManager.UnzipContent(fileContent);
             }
 
             XDocument xmlDocument;

@@ -1114,9 +1114,11 @@ namespace VelriTia.BusinessLayer
                 MergeErrorReports(newGmFile, personalProfileErrorReport, file.ErrorReportFileExtension == FileExtensionType.ZIP);
             }
 
+            // The failed part is linked to the valid part that took over this file's name, by its
+            // Id in the result.
             if (addConnection)
             {
-                newGmFile.ConnectedFileId = file.Id;
+                newGmFile.ConnectedFileId = FilesAfterSplit.Values.LastOrDefault(x => x.FullFileName == file.FullFileName)?.Id ?? file.Id;
             }
 
             FilesAfterSplit.Add(i, newGmFile);

@@ -44,26 +44,24 @@ namespace VelriTia.Tests.Messenger
         }
 
         [Fact]
-        public void SplitFailedRecords_SendsTheValidPartAndTheRefusedRecordsAsALinkedFile()
+        public void SplitFailedRecords_SendsEachValidPartAndLinksItsRefusedRecordsToIt()
         {
             GlobalSettings.SplitFailedRecords = true;
             StoreLogin(PostOfficeEnvironmentTypeEnum.Prod, "user", Provider);
             string content = Claims(Provider, "A001", Claim("C1"), Claim("C2", payer: ""), Claim("C3"));
             string path = WriteFile("claims.xml", content);
+            string second = WriteFile("more.xml", Claims(Provider, "A002", Claim("D1", payer: "A002"), Claim("D2", payer: "A002", net: "")));
 
-            var manager = Upload(PostOfficeEnvironmentTypeEnum.Prod, false, path);
+            var manager = Upload(PostOfficeEnvironmentTypeEnum.Prod, false, path, second);
 
             Assert.Equal(content, File.ReadAllText(Path.Combine(WorkFolder, "_Original", "claims.xml")));
-            string stored = Assert.Single(StoredFiles());
-            Assert.Equal("claims.xml", Path.GetFileName(stored));
-            Assert.Equal(new[] { "C1", "C3" }, ClaimIds(File.ReadAllBytes(stored)));
-            Assert.Equal(2, manager.Files.Count);
-            Assert.Equal(GMFileStatus.fsSuccess, manager.Files[0].Status);
-            Assert.Equal("claims.xml", Path.GetFileName(manager.Files[0].FullFileName));
-            GMFile failed = manager.Files[1];
-            Assert.Equal(GMFileStatus.fsFailed, failed.Status);
-            Assert.Equal("0", failed.ConnectedFileId);
-            Assert.Equal(new[] { "C2" }, ClaimIds(File.ReadAllBytes(failed.FullFileName)));
+            Assert.Equal(new[] { "C1", "C3" }, ClaimIds(Stored("claims.xml", null)));
+            Assert.Equal(new[] { "D1" }, ClaimIds(Stored("more.xml", null)));
+            Assert.Equal(new[] { "claims.xml", "claims_Failed.xml", "more.xml", "more_Failed.xml" }, manager.Files.Values.Select(x => Path.GetFileName(x.FullFileName)));
+            Assert.Equal(new[] { GMFileStatus.fsSuccess, GMFileStatus.fsFailed, GMFileStatus.fsSuccess, GMFileStatus.fsFailed }, manager.Files.Values.Select(x => x.Status).ToArray());
+            Assert.Equal(new[] { null, "0", null, "2" }, manager.Files.Values.Select(x => x.ConnectedFileId));
+            GMFile failed = manager.Files[3];
+            Assert.Equal(new[] { "D2" }, ClaimIds(File.ReadAllBytes(failed.FullFileName)));
             Assert.True(File.Exists(failed.ErrorReportFileName));
         }
 

@@ -116,13 +116,15 @@ namespace VelriTia.Tests.Messenger
         {
             StoreLogin(PostOfficeEnvironmentTypeEnum.TestMembers, "insurer", "INS001");
             var member = "<Person><ID>P1</ID><Member><ID>M1</ID></Member></Person>";
-            var path = WriteFile("members.xml", Transaction("Member.Register", "INS001", "DHA", member));
+            var content = Encoding.UTF8.GetBytes(Transaction("Member.Register", "INS001", "DHA", member));
+            var path = Path.Combine(WorkFolder, "members.zip");
+            File.WriteAllBytes(path, ZipArchivingManager.ZipContent(content, "members.xml"));
 
             Assert.Equal(GMessengerStatus.SUCCESS, Upload(PostOfficeEnvironmentTypeEnum.TestMembers, path, out var file));
 
             Assert.Equal(GMFileStatus.fsSuccess, file.Status);
-            var stored = Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("POST_OFFICE_DIR"), "TestMembers"), "*.xml", SearchOption.AllDirectories).Single();
-            Assert.StartsWith("MemberRegister_", Path.GetFileName(stored));
+            var stored = Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("POST_OFFICE_DIR"), "TestMembers"), "*", SearchOption.AllDirectories);
+            Assert.StartsWith("MemberRegister_", Path.GetFileName(stored.Single(x => Path.GetFileName(x) != "metadata.json")));
         }
 
         [Fact]
