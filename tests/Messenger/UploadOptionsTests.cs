@@ -120,6 +120,7 @@ namespace VelriTia.Tests.Messenger
             var login = StoreLogin(PostOfficeEnvironmentTypeEnum.MohCustomTest, "user", Provider);
             login.PersonalProfile.Login = "profile";
             login.PersonalProfile.Password = "pw";
+            File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("POST_OFFICE_DIR"), "PersonalProfiles.xml"), "<Profiles><Person><ID>P1</ID></Person></Profiles>");
             string claims = Claims(Provider, "A001", Claim("C1", net: "100").Replace("<Net>100</Net></Activity>", "<Net>100</Net><VAT>5</VAT><VATPercent>5</VATPercent></Activity>")
                 .Replace("<PatientShare>0</PatientShare>", "<PatientShare>0</PatientShare><VAT>5</VAT>"));
             string person = Transaction("Person.Register", Provider, "A001", Person("P1", "1200", "<CollectedPremium>596.72</CollectedPremium><VAT>29.84</VAT><VATPercent>5</VATPercent>"));

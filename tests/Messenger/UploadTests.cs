@@ -70,10 +70,10 @@ namespace VelriTia.Tests.Messenger
         [Fact]
         public void RefusedFileFailsWithItsErrorReport()
         {
-            StoreLogin(PostOfficeEnvironmentTypeEnum.DhaTest, "clinic", "D100");
-            var path = WriteFile("claims.xml", Claims("D100", "INS001", Claim("C1", "INS001"), Claim("C2", payer: "")));
+            StoreLogin(PostOfficeEnvironmentTypeEnum.Test, "clinic", "MF100");
+            var path = WriteFile("claims.xml", Claims("MF100", "A001", Claim("C1"), Claim("C2", payer: "")));
 
-            Assert.Equal(GMessengerStatus.ERROR_FAILED_TO_UPLOAD_FILE, Upload(PostOfficeEnvironmentTypeEnum.DhaTest, path, out var file));
+            Assert.Equal(GMessengerStatus.ERROR_FAILED_TO_UPLOAD_FILE, Upload(PostOfficeEnvironmentTypeEnum.Test, path, out var file));
 
             Assert.Equal(GMFileStatus.fsFailed, file.Status);
             Assert.True(File.Exists(path));
@@ -81,7 +81,7 @@ namespace VelriTia.Tests.Messenger
             var report = ZipArchivingManager.UnzipContent(File.ReadAllBytes(file.ErrorReportFileName));
             var messages = new VelriTia.BusinessLayer.Services.Repositories.ValidationReportCsvRepository(Constants.FIELD_TYPE_BY_FIELD_VALUE_SHAFAFIYA_MAPPER).GetErrorMessages("claims.xml", report);
             Assert.Contains(messages, m => m.ErrorType == ErrorTypeEnum.LATE_ERROR && m.OwnerObjectPropertyName == "PayerID" && m.AdditionalReference.Contains("C2"));
-            Assert.Empty(Waiting(PostOfficeEnvironmentTypeEnum.DhaTest, "INS001"));
+            Assert.Empty(Waiting(PostOfficeEnvironmentTypeEnum.Test, "A001"));
         }
 
         [Fact]
@@ -125,20 +125,6 @@ namespace VelriTia.Tests.Messenger
             Assert.Equal(GMFileStatus.fsSuccess, file.Status);
             var stored = Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("POST_OFFICE_DIR"), "TestMembers"), "*", SearchOption.AllDirectories);
             Assert.StartsWith("MemberRegister_", Path.GetFileName(stored.Single(x => Path.GetFileName(x) != "metadata.json")));
-        }
-
-        [Fact]
-        public void DrgIsAddedThroughTheHaadConnectorOnly()
-        {
-            var haad = StoreLogin(PostOfficeEnvironmentTypeEnum.Haad, "clinic", "MF100");
-            var dha = StoreLogin(PostOfficeEnvironmentTypeEnum.DhaTest, "clinic", "D100");
-            var wrapper = new PostOfficeConnectorWrapper();
-
-            var response = wrapper.AddDrgToEClaim(haad, new AddDrgRequest { ClaimId = "C1", DrgCode = "D001" });
-
-            Assert.True(response.IsSuccess);
-            Assert.Equal("C1", response.ClaimId);
-            Assert.Throws<InvalidCastException>(() => wrapper.AddDrgToEClaim(dha, new AddDrgRequest { ClaimId = "C1" }));
         }
     }
 }

@@ -1,14 +1,18 @@
 // Stand-in for the Post Office web service connectors (post office, DRG, DHA members) and the DoH
 // personal profile connector: the post office connectors work on the folder post office
-// (FolderPostOffice); the personal profile stand-in answers every member as processed and changes nothing.
+// (FolderPostOffice); the personal profile stand-in looks each person up in PersonalProfiles.xml there.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Galvelin.Connect;
 using Galvelin.Connect.Transactions;
 using Galvelin.Connectivity.Connectors.PostOffice.Soap.Entities;
 using Galvelin.Connectivity.Connectors.PostOffice.Soap.Services;
+using Galvelin.Connectivity.Connectors.PostOffice.Soap.Splitters;
 using Galvelin.Connectivity.Connectors.PostOffice.Soap.WebServices;
 using Galvelin.Connectivity.Connectors.PostOffice.Soap.WebServices.Entities;
 using Galvelin.Connectivity.Core.Connectors.WebServices.Entities;
@@ -78,7 +82,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.PostOffices
         {
         }
 
-        /// <summary>Answers OK with the claim's DRG data echoed, for a login of a HAAD environment.</summary>
+        /// <summary>Records the DRG code on the login's stored claim (see FolderPostOffice.AddDrg), for a login of a HAAD environment.</summary>
         public AddDrgResponse AddDrgToEClaim(PostOfficeLogin login, AddDrgRequest request)
         {
             if (login == null || !Galvelin.Connect.Services.XmlEnvironmentFactory.IsHaad(login.PostOfficeType))
@@ -91,7 +95,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.PostOffices
                 return new AddDrgResponse { ResponseCode = ResponseCodeEnum.InvalidParameters, ErrorMessage = "The DRG request names no claim." };
             }
 
-            return new AddDrgResponse { ResponseCode = ResponseCodeEnum.OK, ClaimId = request.ClaimId, DrgCode = request.DrgCode };
+            return new FolderPostOffice().AddDrg(login, request.ClaimId, request.DrgCode);
         }
     }
 
@@ -121,10 +125,14 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.PostOffices
     }
 
     /// <summary>
-    /// The DoH personal profile service stand-in: every member is answered as processed and nothing changes.
+    /// The DoH personal profile service stand-in. The profiles it knows are in PersonalProfiles.xml in the
+    /// folder post office: a Profiles element holding one Person element per profile, with the person's ID
+    /// and details as child elements named as in the person record (FirstName, BirthDate, Gender, ...).
     /// </summary>
     public class DohPersonalProfileConnector : IPersonalProfileConnector
     {
+        public const string PROFILES_FILE_NAME = "PersonalProfiles.xml";
+
         public DohPersonalProfileConnector(IConnectivitySettings connectivitySettings)
         {
             ConnectivitySettings = connectivitySettings;
@@ -132,31 +140,53 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.PostOffices
 
         public IConnectivitySettings ConnectivitySettings { get; }
 
+        /// <summary>
+        /// Looks each record up by its ID: a known one is processed and takes the profile's values where they
+        /// differ (the modified transaction); an unknown one fails with an error message. A mix also gives the
+        /// processed and the failed records as two transactions.
+        /// </summary>
         public PersonalProfileTransactionData GetPersonalProfileDetails(PersonalProfileLogin login, DohPostOfficeTransaction transaction, int numberOfAttempts)
         {
-            var batch = new PersonalProfileDataBatch();
-            if (transaction != null)
+            string path = Path.Combine(FolderPostOfficeStore.RootDirectory, PROFILES_FILE_NAME);
+            List<XElement> profiles = File.Exists(path) ? XDocument.Load(path).Root.Elements().ToList() : new List<XElement>();
+            // The splitter's copies keep the header and the file names (the failed side's end with "_Failed").
+            var copies = new TransactionSplitter(null, null);
+            PostOfficeTransaction modified = copies.Copy(transaction);
+            var result = new PersonalProfileTransactionData();
+            var failedNumbers = new HashSet<int>();
+            int number = 0;
+            foreach (TransactionRootObject record in modified.Records)
             {
-                foreach (DohRootObject record in transaction.RootObjects)
+                number++;
+                string id = record.Id.Value?.Trim();
+                XElement profile = profiles.FirstOrDefault(x => !string.IsNullOrEmpty(id) && XmlFields.GetText(x, "ID")?.Trim() == id);
+                var data = new PersonalProfileData { MemberId = id, PersonalProfileResponse = new PersonalProfileResponse { ResponseCode = ResponseCodeEnum.Processed } };
+                result.PersonalProfileDataBatch.PersonalProfileDataList.Add(data);
+                if (profile == null)
                 {
-                    batch.PersonalProfileDataList.Add(new PersonalProfileData
-                    {
-                        MemberId = record.Member?.Id.Value,
-                        PersonalProfileResponse = new PersonalProfileResponse { ResponseCode = ResponseCodeEnum.Processed }
-                    });
+                    data.PersonalProfileResponse = new PersonalProfileResponse { ResponseCode = ResponseCodeEnum.ValidationFailed, ErrorMessage = "No personal profile is known for the person ID " + id + "." };
+                    result.PersonalProfileDataBatch.FailedPersonalProfileDataList.Add(data);
+                    result.ErrorMessages.Add(data.PersonalProfileResponse.ErrorMessage);
+                    failedNumbers.Add(number);
+                    continue;
+                }
+
+                foreach (XElement detail in profile.Elements().Where(x => x.Name.LocalName != "ID" && XmlFields.GetText(record.Element, x.Name.LocalName) != x.Value))
+                {
+                    XmlFields.SetText(record.Element, detail.Name.LocalName, detail.Value);
+                    result.IsAnyChangeFound = true;
                 }
             }
 
-            return new PersonalProfileTransactionData
+            result.IsSuccess = failedNumbers.Count == 0;
+            result.ModifiedPostOfficeTransaction = result.IsAnyChangeFound ? modified : null;
+            if (failedNumbers.Count > 0 && failedNumbers.Count < number)
             {
-                IsSuccess = true,
-                IsAnyChangeFound = false,
-                ModifiedPostOfficeTransaction = null,
-                ValidPostOfficeTransaction = null,
-                FailedPostOfficeTransaction = null,
-                PersonalProfileDataBatch = batch,
-                ErrorMessages = new List<string>()
-            };
+                result.ValidPostOfficeTransaction = copies.Select(modified, n => !failedNumbers.Contains(n), false);
+                result.FailedPostOfficeTransaction = copies.Select(modified, failedNumbers.Contains, true);
+            }
+
+            return result;
         }
     }
 }

@@ -1,7 +1,9 @@
 // Stand-in for the Post Office server's record checks and error reports: each record needs its ID and
 // each claim of a claim submission its PayerID and Net; failures are reported as the CSV that VelriTia's
 // ValidationReportCsvRepository reads (Transaction,Type,RuleID,Object Name,HAAD Field,Field Value,
-// Additional Reference,Error Text), zipped. "Additional Reference" names the record: "Record 3 (ID C-3)".
+// Additional Reference,Error Text), zipped; for a DHA environment the same rows as plain XML (an
+// ErrorReport element holding one Error element per row, with an element per column named as the
+// column without spaces). "Additional Reference" names the record: "Record 3 (ID C-3)".
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Galvelin.Common.Services.ZipArchivingService;
 using Galvelin.Connect;
 using Galvelin.Connect.Transactions;
@@ -90,30 +93,33 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
     {
         public const string ENTRY_NAME = "ErrorReport.csv";
 
-        private const string HEADER = "Transaction,Type,RuleID,Object Name,HAAD Field,Field Value,Additional Reference,Error Text";
+        private static readonly string[] Columns = { "Transaction", "Type", "RuleID", "Object Name", "HAAD Field", "Field Value", "Additional Reference", "Error Text" };
 
         private const string ADDITIONAL_REFERENCE_COLUMN = "Additional Reference";
 
         private static readonly Regex RecordReference = new Regex(@"^\s*Record\s+([0-9]+)", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
-        /// <summary>The zipped CSV report of the errors (one row each, Type "Error").</summary>
-        public static byte[] Create(TransactionTypeEnum transactionType, IEnumerable<RecordError> errors)
+        /// <summary>The report of the errors (one row each, Type "Error"): zipped CSV, or plain XML when asXml is set.</summary>
+        public static byte[] Create(TransactionTypeEnum transactionType, IEnumerable<RecordError> errors, bool asXml)
         {
-            var csv = new StringBuilder(HEADER);
-            csv.AppendLine();
-            foreach (RecordError error in errors)
+            List<string[]> rows = errors.Select(error => new[]
             {
-                string reference = "Record " + error.RecordNumber.ToString(CultureInfo.InvariantCulture)
-                                   + (error.RecordId == null ? string.Empty : " (ID " + error.RecordId + ")");
-                csv.AppendLine(string.Join(",",
-                    Field(transactionType.ToTransactionTypeAsString(), false),
-                    "Error",
-                    Field(error.RuleId, false),
-                    Field(error.ObjectName, false),
-                    Field(error.FieldName, false),
-                    Field(error.FieldValue, true),
-                    Field(reference, false),
-                    Field(error.ErrorText, true)));
+                transactionType.ToTransactionTypeAsString(), "Error", error.RuleId, error.ObjectName, error.FieldName, error.FieldValue,
+                "Record " + error.RecordNumber.ToString(CultureInfo.InvariantCulture) + (error.RecordId == null ? string.Empty : " (ID " + error.RecordId + ")"),
+                error.ErrorText
+            }).ToList();
+            if (asXml)
+            {
+                var report = new XElement("ErrorReport", rows.Select(row => new XElement("Error", Columns.Select((column, i) => new XElement(XmlName(column), row[i] ?? string.Empty)))));
+                return Encoding.UTF8.GetBytes(report.ToString());
+            }
+
+            var csv = new StringBuilder(string.Join(",", Columns));
+            csv.AppendLine();
+            foreach (string[] row in rows)
+            {
+                // Field Value and Error Text are always quoted.
+                csv.AppendLine(string.Join(",", row.Select((value, i) => Field(value, i == 5 || i == 7))));
             }
 
             return ZipArchivingManager.ZipContent(Encoding.UTF8.GetBytes(csv.ToString()), ENTRY_NAME);
@@ -121,7 +127,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
 
         /// <summary>
         /// The record numbers (1-based) that a report names in its Additional Reference column.
-        /// The report may be zipped or plain CSV.
+        /// The report may be zipped CSV, plain CSV or XML.
         /// </summary>
         public static ISet<int> GetFailedRecordNumbers(byte[] report)
         {
@@ -131,8 +137,8 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
                 return result;
             }
 
-            byte[] csv = IsZip(report) ? ZipArchivingManager.UnzipContent(report) : report;
-            IList<IList<string>> rows = ParseCsv(Encoding.UTF8.GetString(csv).TrimStart('\uFEFF'));
+            string text = Encoding.UTF8.GetString(IsZip(report) ? ZipArchivingManager.UnzipContent(report) : report).TrimStart('\uFEFF', ' ', '\t', '\r', '\n');
+            IList<IList<string>> rows = text.StartsWith("<", StringComparison.Ordinal) ? ParseXml(text) : ParseCsv(text);
             if (rows.Count == 0)
             {
                 return result;
@@ -154,6 +160,16 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
             }
 
             return result;
+        }
+
+        private static string XmlName(string column) => column.Replace(" ", string.Empty);
+
+        /// <summary>The rows of an XML report, after a header row of the column titles.</summary>
+        private static IList<IList<string>> ParseXml(string text)
+        {
+            var rows = new List<IList<string>> { Columns };
+            rows.AddRange(XElement.Parse(text).Elements().Select(row => (IList<string>)Columns.Select(column => row.Element(XmlName(column))?.Value ?? string.Empty).ToList()));
+            return rows;
         }
 
         private static bool IsZip(byte[] content)

@@ -1,10 +1,11 @@
-// Stand-in for the Post Office server's upload, search, download and "downloaded" services, working on
-// the folder post office (FolderPostOfficeStore). The login's environment picks the environment's
+// Stand-in for the Post Office server's upload, search, download, "downloaded" and DRG services, working
+// on the folder post office (FolderPostOfficeStore). The login's environment picks the environment's
 // subfolder and its transaction reader.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Galvelin.Common.Services.ZipArchivingService;
 using Galvelin.Connect;
 using Galvelin.Connect.Services;
 using Galvelin.Connect.Transactions;
@@ -23,8 +24,8 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
 
         /// <summary>
         /// Reads and checks the file. A refused or failing file answers a non-OK code (failing records
-        /// with a zipped CSV error report); a clean file is stored under a new id, unless its
-        /// disposition flag is a validate or intermediate state, which is only checked.
+        /// with an error report: zipped CSV, or XML for a DHA environment); a clean file is stored under
+        /// a new id, unless its disposition flag is a validate or intermediate state, which is only checked.
         /// </summary>
         public TResponse Upload<TResponse>(PostOfficeLogin login, string fileName, byte[] content) where TResponse : UploadResponse, new()
         {
@@ -66,7 +67,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
             {
                 TResponse failed = Fail<TResponse>(ResponseCodeEnum.ValidationFailed,
                     errors.Count + " error(s) found in the file " + fileName + ". See the error report.");
-                failed.ErrorReport = ErrorReport.Create(transaction.TransactionType.Value, errors);
+                failed.ErrorReport = ErrorReport.Create(transaction.TransactionType.Value, errors, XmlEnvironmentFactory.IsDha(login.PostOfficeType));
                 return failed;
             }
 
@@ -179,6 +180,36 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
             return store.MarkDownloaded(file.Id)
                 ? new BaseResponse(ResponseCodeEnum.OK)
                 : new BaseResponse(ResponseCodeEnum.FileNotFound, "The post office holds no file with the id " + fileId + ".");
+        }
+
+        /// <summary>
+        /// Records the DRG code as the DRG element of the claim with the claim ID, in the latest stored
+        /// claim submission that the login sent or receives; a claim that no such file holds is refused.
+        /// </summary>
+        public AddDrgResponse AddDrg(PostOfficeLogin login, string claimId, string drgCode)
+        {
+            var store = new FolderPostOfficeStore(login.PostOfficeType);
+            IList<string> identities = GetIdentities(login);
+            foreach (SearchFileMetaData file in store.GetAll().Reverse())
+            {
+                if (file.TransactionType != TransactionTypeEnum.ClaimSubmission || !(Contains(identities, file.ReceiverId) || Contains(identities, file.SenderId)))
+                {
+                    continue;
+                }
+
+                byte[] content = store.ReadContent(file.Id);
+                PostOfficeTransaction transaction = _xmlEnvironmentFactory.GetRepositoryFactory(login.PostOfficeType).GetTransaction(content, file.Name);
+                TransactionRootObject claim = transaction.Records.FirstOrDefault(x => x.Id.Value?.Trim() == claimId.Trim());
+                if (claim != null)
+                {
+                    XmlFields.SetText(claim.Element, "DRG", drgCode);
+                    byte[] xml = transaction.ToXmlContent();
+                    store.WriteContent(file.Id, ZipContent.IsZip(content) ? ZipArchivingManager.ZipContent(xml, transaction.TransactionOriginalFileName) : xml);
+                    return new AddDrgResponse { ResponseCode = ResponseCodeEnum.OK, ClaimId = claimId, DrgCode = drgCode };
+                }
+            }
+
+            return Fail<AddDrgResponse>(ResponseCodeEnum.FileNotFound, "The post office holds no claim with the ID " + claimId + " for the login " + login.Name + ".");
         }
 
         /// <summary>A stored file the login sent or receives; null (with the failure) otherwise.</summary>

@@ -108,6 +108,16 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
             return File.Exists(path) ? File.ReadAllBytes(path) : null;
         }
 
+        /// <summary>Replaces the bytes of a file the post office holds.</summary>
+        public void WriteContent(string fileId, byte[] content)
+        {
+            string path = Path.Combine(GetFileDirectory(fileId), Find(fileId).Name);
+            lock (SyncRoot)
+            {
+                File.WriteAllBytes(path, content);
+            }
+        }
+
         /// <summary>Sets the downloaded flag; false when the post office does not hold the file.</summary>
         public bool MarkDownloaded(string fileId)
         {

@@ -87,7 +87,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Splitters
         }
 
         /// <summary>A copy holding the records whose 1-based number is selected; null when none is.</summary>
-        private PostOfficeTransaction Select(PostOfficeTransaction transaction, System.Func<int, bool> isSelected, bool isFailedSide)
+        internal PostOfficeTransaction Select(PostOfficeTransaction transaction, System.Func<int, bool> isSelected, bool isFailedSide)
         {
             PostOfficeTransaction copy = Copy(transaction);
             List<TransactionRootObject> records = copy.Records.ToList();
@@ -116,7 +116,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Splitters
         }
 
         /// <summary>A separate transaction of the same family, read back from the transaction's XML.</summary>
-        private PostOfficeTransaction Copy(PostOfficeTransaction transaction)
+        internal PostOfficeTransaction Copy(PostOfficeTransaction transaction)
         {
             byte[] content = transaction.ToXmlContent();
             PostOfficeTransaction copy = _xmlEnvironmentFactory.GetRepositoryFactory(transaction).GetTransaction(content, transaction.TransactionFileName);

@@ -121,7 +121,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.WebServices.Entities
         /// <summary>The id of the stored file; null when nothing was stored.</summary>
         public string FileId { get; set; }
 
-        /// <summary>The zipped CSV error report when records failed; otherwise null.</summary>
+        /// <summary>The error report when records failed (zipped CSV, or XML for a DHA environment); otherwise null.</summary>
         public byte[] ErrorReport { get; set; }
     }
 

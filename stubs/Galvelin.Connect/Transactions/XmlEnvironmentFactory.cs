@@ -83,6 +83,9 @@ namespace Galvelin.Connect.Services
             }
         }
 
+        /// <summary>DHA is every environment that is neither HAAD nor KSA.</summary>
+        internal static bool IsDha(PostOfficeEnvironmentTypeEnum environment) => !IsHaad(environment) && !IsKsa(environment);
+
         private static bool IsKsa(PostOfficeEnvironmentTypeEnum environment)
         {
             switch (environment)
