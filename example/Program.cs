@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
 using Galvelin.Connect;
 using Galvelin.Connect.Messenger;
 using VelriTia.BusinessLayer;
@@ -56,7 +57,17 @@ namespace VelriTia.Example
             var files = new Dictionary<int, GMFile>();
             foreach (var fileName in fileNames)
             {
-                var file = GMFile.GetPostOfficeFile(files.Count.ToString(), Path.GetFullPath(fileName), environment);
+                GMFile file;
+                try
+                {
+                    file = GMFile.GetPostOfficeFile(files.Count.ToString(), Path.GetFullPath(fileName), environment);
+                }
+                catch (XmlException)
+                {
+                    // The transaction reader throws on content that is not XML.
+                    file = null;
+                }
+
                 if (file == null)
                 {
                     Console.WriteLine($"{fileName}: not a transaction file");
@@ -66,8 +77,9 @@ namespace VelriTia.Example
                 files.Add(files.Count, file);
             }
 
+            // The status is the last file's; IsAnyUploadFailed tells whether any file failed.
             status = manager.UploadEClaimFiles(files, environment, null);
-            Console.WriteLine($"Upload: {status} {manager.LastError}");
+            Console.WriteLine($"Upload: {(manager.IsAnyUploadFailed ? "FAILED" : status.ToString())} {manager.LastError}");
             foreach (var file in manager.Files.Values)
             {
                 Console.WriteLine($"{Path.GetFileName(file.FullFileName)}: {file.Status}");
@@ -87,7 +99,7 @@ namespace VelriTia.Example
                 }
             }
 
-            return status == GMessengerStatus.SUCCESS ? 0 : 1;
+            return status == GMessengerStatus.SUCCESS && !manager.IsAnyUploadFailed ? 0 : 1;
         }
 
         private static int Download(PostOfficeEnvironmentTypeEnum environment, string folder)
@@ -107,9 +119,15 @@ namespace VelriTia.Example
                 return status == GMessengerStatus.SUCCESS ? 0 : 1;
             }
 
+            // Only the files that the search let through are downloaded; the licence check marks
+            // the others failed.
             foreach (var file in manager.Files.Values)
             {
-                file.ToDownload = true;
+                file.ToDownload = file.Status != GMFileStatus.fsFailed && file.Status != GMFileStatus.fsFailedUnlicensed;
+                if (!file.ToDownload)
+                {
+                    Console.WriteLine($"{file.Id}: refused, {file.Status} {file.ErrorDescription}");
+                }
             }
 
             status = manager.DownloadEClaims(environment);
