@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using Galvelin.Common.Licensing.Services.Contracts;
 using Galvelin.Connect;
 using Galvelin.Connect.Messenger;
@@ -95,5 +100,43 @@ namespace VelriTia.Tests.Messenger
         {
             return Transaction("Claim.Submission", sender, receiver, claims);
         }
+
+        protected static GMUploadManager Upload(PostOfficeEnvironmentTypeEnum environment, bool isValidateOnly, params string[] paths)
+        {
+            var files = new Dictionary<int, GMFile>();
+            foreach (string path in paths)
+            {
+                files.Add(files.Count, GMFile.GetPostOfficeFile(files.Count.ToString(CultureInfo.InvariantCulture), path, environment));
+            }
+
+            GMUploadManager manager = UploadManager();
+            manager.UploadEClaimFiles(files, environment, null, isValidateOnly);
+            return manager;
+        }
+
+        protected static IList<string> StoredFiles()
+        {
+            return Directory.GetFiles(Environment.GetEnvironmentVariable("POST_OFFICE_DIR"), "*", SearchOption.AllDirectories)
+                            .Where(x => Path.GetFileName(x) != "metadata.json").ToList();
+        }
+
+        /// <summary>The bytes the post office holds under the name; with an entry name, that entry of the zip.</summary>
+        protected static byte[] Stored(string name, string zipEntry)
+        {
+            byte[] content = File.ReadAllBytes(StoredFiles().Single(x => Path.GetFileName(x) == name));
+            if (zipEntry == null)
+            {
+                return content;
+            }
+
+            using (var archive = new ZipArchive(new MemoryStream(content)))
+            using (var entry = new MemoryStream())
+            {
+                archive.Entries.Single(x => x.Name == zipEntry).Open().CopyTo(entry);
+                return entry.ToArray();
+            }
+        }
+
+        protected static XElement Xml(byte[] content) => XDocument.Load(new MemoryStream(content)).Root;
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -30,10 +29,10 @@ namespace VelriTia.Tests.Messenger
             File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("POST_OFFICE_DIR"), "PersonalProfiles.xml"),
                 "<Profiles><Person><ID>K1</ID><FirstName>Ann</FirstName><Nationality>Emirati</Nationality></Person></Profiles>");
 
-            var manager = Upload(PostOfficeEnvironmentTypeEnum.MohCustomTest, Person("known.xml", "K1"), Person("unknown.xml", "U1"));
+            var manager = Upload(PostOfficeEnvironmentTypeEnum.MohCustomTest, false, Person("known.xml", "K1"), Person("unknown.xml", "U1"));
 
             Assert.Equal(GMFileStatus.fsSuccess, manager.Files[0].Status);
-            XElement person = Stored("known.xml").Element("Person");
+            XElement person = Xml(Stored("known.xml", null)).Element("Person");
             Assert.Equal(new[] { "Ann", "Emirati" }, new[] { "FirstName", "Nationality" }.Select(x => person.Element(x).Value));
             Assert.Equal(GMFileStatus.fsFailed, manager.Files[1].Status);
             string report = Encoding.UTF8.GetString(ZipArchivingManager.UnzipContent(File.ReadAllBytes(manager.Files[1].ErrorReportFileName)));
@@ -46,9 +45,9 @@ namespace VelriTia.Tests.Messenger
             GlobalSettings.SplitFailedRecords = true;
             StoreLogin(PostOfficeEnvironmentTypeEnum.DhaTest, "clinic", "D100");
 
-            var manager = Upload(PostOfficeEnvironmentTypeEnum.DhaTest, WriteFile("claims.xml", Claims("D100", "INS001", Claim("C1", "INS001"), Claim("C2", payer: ""))));
+            var manager = Upload(PostOfficeEnvironmentTypeEnum.DhaTest, false, WriteFile("claims.xml", Claims("D100", "INS001", Claim("C1", "INS001"), Claim("C2", payer: ""))));
 
-            Assert.Equal("C1", Stored("claims.xml").Element("Claim").Element("ID").Value);
+            Assert.Equal("C1", Xml(Stored("claims.xml", null)).Element("Claim").Element("ID").Value);
             GMFile failed = manager.Files[1];
             Assert.Equal(GMFileStatus.fsFailed, failed.Status);
             Assert.EndsWith(".xml", failed.ErrorReportFileName);
@@ -69,7 +68,7 @@ namespace VelriTia.Tests.Messenger
             var refused = wrapper.AddDrgToEClaim(login, new AddDrgRequest { ClaimId = "C9", DrgCode = "D001" });
 
             Assert.True(added.IsSuccess);
-            Assert.Equal(new[] { null, "D001" }, Stored("claims.xml").Elements("Claim").Select(x => (string)x.Element("DRG")));
+            Assert.Equal(new[] { null, "D001" }, Xml(Stored("claims.xml", null)).Elements("Claim").Select(x => (string)x.Element("DRG")));
             Assert.False(refused.IsSuccess);
             Assert.Contains("C9", refused.ErrorMessage);
             Assert.Throws<InvalidCastException>(() => wrapper.AddDrgToEClaim(dha, new AddDrgRequest { ClaimId = "C1" }));
@@ -78,19 +77,6 @@ namespace VelriTia.Tests.Messenger
         private string Person(string name, string id)
         {
             return WriteFile(name, Transaction("Person.Register", "MF100", "A001", $"<Person><ID>{id}</ID><FirstName>Anne</FirstName><Member><ID>{id}-M</ID></Member></Person>"));
-        }
-
-        private static GMUploadManager Upload(PostOfficeEnvironmentTypeEnum environment, params string[] paths)
-        {
-            var manager = UploadManager();
-            manager.UploadEClaimFiles(Enumerable.Range(0, paths.Length).ToDictionary(i => i, i => GMFile.GetPostOfficeFile(i.ToString(CultureInfo.InvariantCulture), paths[i], environment)), environment, null);
-            return manager;
-        }
-
-        /// <summary>The root element of the file the post office holds under the name.</summary>
-        private static XElement Stored(string name)
-        {
-            return XDocument.Parse(File.ReadAllText(Directory.GetFiles(Environment.GetEnvironmentVariable("POST_OFFICE_DIR"), name, SearchOption.AllDirectories).Single())).Root;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
 using Galvelin.Common.Services;
@@ -158,44 +157,6 @@ namespace VelriTia.Tests.Messenger
             return $"<Person><ID>{id}</ID><Member><ID>{id}-M</ID><Contract><RenewalDate>01/01/2020</RenewalDate>" +
                    $"<ExpiryDate>01/07/2020</ExpiryDate><GrossPremium>{grossPremium}</GrossPremium>{premiumFields}</Contract></Member></Person>";
         }
-
-        private static GMUploadManager Upload(PostOfficeEnvironmentTypeEnum environment, bool isValidateOnly, params string[] paths)
-        {
-            var files = new Dictionary<int, GMFile>();
-            foreach (string path in paths)
-            {
-                files.Add(files.Count, GMFile.GetPostOfficeFile(files.Count.ToString(CultureInfo.InvariantCulture), path, environment));
-            }
-
-            GMUploadManager manager = UploadManager();
-            manager.UploadEClaimFiles(files, environment, null, isValidateOnly);
-            return manager;
-        }
-
-        private static IList<string> StoredFiles()
-        {
-            return Directory.GetFiles(Environment.GetEnvironmentVariable("POST_OFFICE_DIR"), "*", SearchOption.AllDirectories)
-                            .Where(x => Path.GetFileName(x) != "metadata.json").ToList();
-        }
-
-        /// <summary>The bytes the post office holds under the name; with an entry name, that entry of the zip.</summary>
-        private static byte[] Stored(string name, string zipEntry)
-        {
-            byte[] content = File.ReadAllBytes(StoredFiles().Single(x => Path.GetFileName(x) == name));
-            if (zipEntry == null)
-            {
-                return content;
-            }
-
-            using (var archive = new ZipArchive(new MemoryStream(content)))
-            using (var entry = new MemoryStream())
-            {
-                archive.Entries.Single(x => x.Name == zipEntry).Open().CopyTo(entry);
-                return entry.ToArray();
-            }
-        }
-
-        private static XElement Xml(byte[] content) => XDocument.Load(new MemoryStream(content)).Root;
 
         private static IList<string> ClaimIds(byte[] content) => Xml(content).Elements("Claim").Select(x => Value(x, "ID")).ToList();
 

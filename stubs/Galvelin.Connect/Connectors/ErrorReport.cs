@@ -137,7 +137,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
                 return result;
             }
 
-            string text = Encoding.UTF8.GetString(IsZip(report) ? ZipArchivingManager.UnzipContent(report) : report).TrimStart('\uFEFF', ' ', '\t', '\r', '\n');
+            string text = Encoding.UTF8.GetString(Galvelin.Connect.Services.ZipContent.IsZip(report) ? ZipArchivingManager.UnzipContent(report) : report).TrimStart('\uFEFF', ' ', '\t', '\r', '\n');
             IList<IList<string>> rows = text.StartsWith("<", StringComparison.Ordinal) ? ParseXml(text) : ParseCsv(text);
             if (rows.Count == 0)
             {
@@ -171,9 +171,6 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
             rows.AddRange(XElement.Parse(text).Elements().Select(row => (IList<string>)Columns.Select(column => row.Element(XmlName(column))?.Value ?? string.Empty).ToList()));
             return rows;
         }
-
-        private static bool IsZip(byte[] content)
-            => content.Length >= 4 && content[0] == 0x50 && content[1] == 0x4B && content[2] == 0x03 && content[3] == 0x04;
 
         private static string Field(string value, bool alwaysQuoted)
         {

@@ -192,7 +192,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
             IList<string> identities = GetIdentities(login);
             foreach (SearchFileMetaData file in store.GetAll().Reverse())
             {
-                if (file.TransactionType != TransactionTypeEnum.ClaimSubmission || !(Contains(identities, file.ReceiverId) || Contains(identities, file.SenderId)))
+                if (file.TransactionType != TransactionTypeEnum.ClaimSubmission || !IsSentOrReceivedBy(identities, file))
                 {
                     continue;
                 }
@@ -226,7 +226,7 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
             store = new FolderPostOfficeStore(login.PostOfficeType);
             SearchFileMetaData file = store.Find(fileId);
             IList<string> identities = GetIdentities(login);
-            if (file == null || !(Contains(identities, file.ReceiverId) || Contains(identities, file.SenderId)))
+            if (file == null || !IsSentOrReceivedBy(identities, file))
             {
                 failure = new BaseResponse(ResponseCodeEnum.FileNotFound, "The post office holds no file with the id " + fileId + " for the login " + login.Name + ".");
                 return null;
@@ -250,6 +250,12 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.Services
             }
 
             return identities;
+        }
+
+        /// <summary>True when the file's sender or receiver is one of the login's identities.</summary>
+        private static bool IsSentOrReceivedBy(IList<string> identities, SearchFileMetaData file)
+        {
+            return Contains(identities, file.ReceiverId) || Contains(identities, file.SenderId);
         }
 
         private static bool Contains(IEnumerable<string> values, string value)
