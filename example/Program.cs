@@ -24,14 +24,14 @@ namespace VelriTia.Example
                 return Logins();
             }
 
-            if (args.Length >= 3 && args[0] == "upload")
+            if (args.Length >= 3 && args[0] == "upload" && TryParseEnvironment(args[1], out var uploadEnvironment))
             {
-                return Upload(ParseEnvironment(args[1]), args.Skip(2).ToArray());
+                return Upload(uploadEnvironment, args.Skip(2).ToArray());
             }
 
-            if (args.Length == 3 && args[0] == "download")
+            if (args.Length == 3 && args[0] == "download" && TryParseEnvironment(args[1], out var downloadEnvironment))
             {
-                return Download(ParseEnvironment(args[1]), args[2]);
+                return Download(downloadEnvironment, args[2]);
             }
 
             Console.WriteLine("usage: upload ENVIRONMENT FILE... | download ENVIRONMENT FOLDER | logins");
@@ -39,9 +39,9 @@ namespace VelriTia.Example
             return 2;
         }
 
-        private static PostOfficeEnvironmentTypeEnum ParseEnvironment(string name)
+        private static bool TryParseEnvironment(string name, out PostOfficeEnvironmentTypeEnum environment)
         {
-            return (PostOfficeEnvironmentTypeEnum)Enum.Parse(typeof(PostOfficeEnvironmentTypeEnum), name, true);
+            return Enum.TryParse(name, true, out environment) && Enum.IsDefined(typeof(PostOfficeEnvironmentTypeEnum), environment);
         }
 
         private static int Upload(PostOfficeEnvironmentTypeEnum environment, string[] fileNames)
@@ -80,6 +80,12 @@ namespace VelriTia.Example
             // The status is the last file's; IsAnyUploadFailed tells whether any file failed.
             status = manager.UploadEClaimFiles(files, environment, null);
             Console.WriteLine($"Upload: {(manager.IsAnyUploadFailed ? "FAILED" : status.ToString())} {manager.LastError}");
+            if (manager.Files == null)
+            {
+                // An empty file list is refused before the manager holds any files.
+                return 1;
+            }
+
             foreach (var file in manager.Files.Values)
             {
                 Console.WriteLine($"{Path.GetFileName(file.FullFileName)}: {file.Status}");
