@@ -120,8 +120,12 @@ namespace Galvelin.Connectivity.Settings.Storage.File.Xml
             }
 
             // The converter builds a new storage object through its factory, so the cast holds
-            // only while that factory returns an IFileStorage.
+            // only while that factory returns an IFileStorage. It may wrap the same settings as
+            // this one, so the stored values are copied first, and the additional settings, which
+            // the settings object does not hold, are merged back.
+            var stored = new XmlStorage(this.Storage);
             this.Storage = (IFileStorage) this._settingsConverter.Convert(this.ConnectivitySettings, 2);
+            this.Storage.AdditionalSettingsJson = this.Storage.AdditionalSettingsJson.MergeJsonString(stored.AdditionalSettingsJson);
             this.Storage.SaveToStorage();
         }
 

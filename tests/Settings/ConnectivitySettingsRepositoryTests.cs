@@ -18,7 +18,7 @@ namespace VelriTia.Tests.Settings
             "<LoginsSettings>{\"PostOfficeLogins\":[" +
             "{\"PostOfficeEnvironment\":\"Haad\",\"Login\":\"clinic\",\"Password\":\"p1\",\"Licenses\":\"MF100, MF200\"}," +
             "{\"PostOfficeEnvironment\":\"DhaTest\",\"Login\":\"dha\",\"Password\":\"p2\",\"Licenses\":\"D001\"}]}</LoginsSettings>" +
-            "</Settings>";
+            "<AdditionalSettings>{\"Culture\":\"ar-AE\"}</AdditionalSettings></Settings>";
 
         private static ConnectivitySettingsFileRepository Read()
         {
@@ -85,7 +85,7 @@ namespace VelriTia.Tests.Settings
         {
             SettingsFiles.Reset("<Settings><SettingsVersion>2</SettingsVersion>" +
                 "<LoginsSettings>{\"Logins\":[{\"PostOfficeEnvironment\":\"Haad\",\"Login\":\"clinic\",\"Password\":\"p1\"}]}</LoginsSettings>" +
-                "<AdditionalSettings>{\"Culture\":\"ar-AE\"}</AdditionalSettings></Settings>");
+                "<ProxySettings></ProxySettings><AdditionalSettings>{\"Culture\":\"ar-AE\"}</AdditionalSettings></Settings>");
             var repository = Read();
             repository.ConnectivitySettings.LoginsSettings.Logins.Single().Password = "p2";
 
@@ -112,6 +112,7 @@ namespace VelriTia.Tests.Settings
             Assert.Equal(new[] { "clinic", "dha" }, logins.Select(x => x.Name));
             Assert.Equal(new[] { "MF100", "MF200" }, logins[0].Licenses);
             Assert.Equal(PostOfficeEnvironmentTypeEnum.DhaTest, logins[1].PostOfficeType);
+            Assert.Contains("\"Culture\": \"ar-AE\"", File.ReadAllText(SettingsFiles.PublicFile));
         }
 
         [Fact]

@@ -30,14 +30,19 @@ namespace Galvelin.Connectivity.Settings.Storage.File.Xml.Extensions
     public static class StringExtensions
     {
         /// <summary>
-        /// A null or empty withStr returns jsonStr unchanged. A null or empty jsonStr with
-        /// non-empty withStr makes JObject.Parse throw.
+        /// A null or empty withStr returns jsonStr unchanged; a null or empty jsonStr returns
+        /// withStr.
         /// </summary>
         public static string MergeJsonString(this string jsonStr, string withStr)
         {
             if (withStr.IsNullOrEmpty())
             {
                 return jsonStr;
+            }
+
+            if (jsonStr.IsNullOrEmpty())
+            {
+                return withStr;
             }
 
             var jsonDest = JObject.Parse(jsonStr);

@@ -24,7 +24,11 @@ namespace Galvelin.Connectivity.Settings.Storage.File.Xml.Providers
             {
                 // A path with no directory part gives "", so the directory is not created in that
                 // case.
-                Directory.CreateDirectory(Path.GetDirectoryName(destinationFileName) ?? "");
+                var directory = Path.GetDirectoryName(destinationFileName);
+                if (!directory.IsNullOrEmpty())
+                {
+                    Directory.CreateDirectory(directory);
+                }
                 System.IO.File.Copy(originFileName, destinationFileName, true);
             }
             catch (Exception e)
