@@ -836,9 +836,13 @@ namespace VelriTia.BusinessLayer
 
                 if (copyFileToFinalDestination)
                 {
-                    // The result is ignored; on failure that method has already rolled back and
-                    // set LastError. The Post Office call below is still made either way.
-                    SaveDownloadedFileIntoFinalDestination(file);
+                    // On failure that method has already rolled back and set LastError, so the
+                    // file is not marked as downloaded at the Post Office.
+                    GMessengerStatus status = SaveDownloadedFileIntoFinalDestination(file);
+                    if (status != GMessengerStatus.SUCCESS)
+                    {
+                        return status;
+                    }
                 }
 
                 // For the KSA version, no downloaded flag is sent to the Post Office, and
@@ -932,9 +936,13 @@ namespace VelriTia.BusinessLayer
                     try
                     {
                         File.Delete(file.TempFullFileName);
-                        // Deletes the whole temp folder recursively, including any other files in
-                        // it. Errors are ignored so that a rollback never throws.
-                        Directory.Delete(Path.GetDirectoryName(file.TempFullFileName), true);
+                        // The temp folder is removed only if it is now empty, since other files'
+                        // temp copies may share it. Errors are ignored so that a rollback never
+                        // throws.
+                        if (Directory.GetFiles(Path.GetDirectoryName(file.TempFullFileName)).Length == 0)
+                        {
+                            Directory.Delete(Path.GetDirectoryName(file.TempFullFileName));
+                        }
                     }
                     catch
                     { }

@@ -134,9 +134,9 @@ namespace VelriTia.BusinessLayer
                 string strFileNameWithoutExtension = Path.GetFileNameWithoutExtension(strFileName);
                 string strExtension = Path.GetExtension(strFileName);
 
-                // If the file name is shorter than the characters to remove, it cannot absorb the
-                // cut, so the setter throws.
-                if (strFileName.Length < nNewFileNameLength)
+                // If the name without its extension cannot absorb the cut and the "~", the setter
+                // throws.
+                if (strFileNameWithoutExtension.Length <= nNewFileNameLength)
                 {
                     // File name is too long
                     throw new Exception(string.Format("File name is too long. " +

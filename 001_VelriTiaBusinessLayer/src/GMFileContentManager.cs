@@ -185,6 +185,8 @@ namespace VelriTia.BusinessLayer
                     return null;
                 }
 
+                // Only the logins with personal profile credentials are asked.
+                logins.RemoveAll(x => string.IsNullOrWhiteSpace(x.PersonalProfile.Login) && string.IsNullOrWhiteSpace(x.PersonalProfile.Password));
                 foreach (PostOfficeLogin login in logins)
                 {
                     personalProfileTransactionData = _personalProfileConnector.GetPersonalProfileDetails(new PersonalProfileLogin(postOfficeEnvironmentType, login.PersonalProfile), (DohPostOfficeTransaction)file.PostOfficeTransaction, 3);
@@ -200,6 +202,13 @@ namespace VelriTia.BusinessLayer
                         {
                             throw new WebServiceException("WebService is not available when requesting to Personal Profile server.");
                         }
+                    }
+
+                    // A failed answer sends the request to the next login; only the last login's
+                    // answer can fail the file.
+                    if (!personalProfileTransactionData.IsSuccess && login != logins[logins.Count - 1])
+                    {
+                        continue;
                     }
 
                     if (!personalProfileTransactionData.IsSuccess && !personalProfileTransactionData.PersonalProfileDataBatch.FailedPersonalProfileDataList.IsNullOrEmpty())
@@ -226,8 +235,6 @@ namespace VelriTia.BusinessLayer
                         }
                     }
 
-                    // Returns inside the loop, so only the first login is ever queried; later
-                    // logins are never tried, even when this one fails.
                     return personalProfileTransactionData;
                 }
             }

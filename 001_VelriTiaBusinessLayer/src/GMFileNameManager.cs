@@ -72,10 +72,13 @@ namespace VelriTia.BusinessLayer
         {
             try
             {
-                // If specified file name is available 
-                // then return this file name.
-                if (!File.Exists(strFileName))
+                // If specified file name is available and not handed out yet (counter 1)
+                // then return this file name; the counter moves on past it.
+                if (nFileCounter == 1 && !File.Exists(strFileName))
+                {
+                    nFileCounter++;
                     return;
+                }
 
                 // Get the folder name for the file.
                 string strFolderName = Path.GetDirectoryName(strFileName);
@@ -84,10 +87,11 @@ namespace VelriTia.BusinessLayer
                 // Get extension of the file.
                 string strFileExtension = Path.GetExtension(strFileName);
 
-                // Until file name is not available we have to compose new one.
+                // Until file name is not available we have to compose new one, starting at the
+                // counter, so names handed out before are skipped.
                 // Append (nFileCounter) to make it available.
                 // For example myfile (2).ext, myfile (3).ext, etc.
-                while (File.Exists(strFileName))
+                do
                 {
                     // With counter 1 the candidate is the original name again, so the first
                     // numbered name is " (2)". For example, if "a.txt" exists, the loop tries
@@ -97,13 +101,14 @@ namespace VelriTia.BusinessLayer
                         strFilePrefix = string.Format(" ({0})", nFileCounter);
 
                     string strNewFileName = string.Format("{0}{1}{2}", strFileNameWithOutExtension, strFilePrefix, strFileExtension);
-                    // The folder and name are joined with a backslash, which gives a Windows path.
-                    strFileName = strFolderName + "\\" + strNewFileName;
+                    // A name without a folder stays in the current folder.
+                    strFileName = Path.Combine(strFolderName, strNewFileName);
 
                     // The counter is raised after every candidate, including the one that turns
                     // out to be free.
                     nFileCounter++;
                 }
+                while (File.Exists(strFileName));
             }
             catch (Exception ex)
             {

@@ -203,8 +203,12 @@ namespace VelriTia.BusinessLayer
                         RemoveRootObjectsFromConnectedFile(postOfficeEnvironmentType, file);
                     }
                 }
-                foreach (int i1 in Files.Keys)
+                // A snapshot of the keys, because a split can delete a connected file from
+                // Files; the ContainsKey check skips it.
+                foreach (int i1 in Files.Keys.ToList())
                 {
+                    if (!Files.ContainsKey(i1)) { continue; }
+
                     CurrentUploadingFileIndex = ++i;
                     if ((m_worker != null) && (m_worker.CancellationPending))
                     {
@@ -802,19 +806,22 @@ namespace VelriTia.BusinessLayer
                                 if (string.IsNullOrWhiteSpace(_lastElectronicMedicalInvoiceApiToken))
                                 {
                                     LoggingService.Log.Error("DW Api token was necessary to send request, but it was empty or equal to null.");
+                                    file.ErrorDescription = "WARNING: electronic medical invoices are not sent, as no access token was received.";
                                 }
                                 else
                                 {
                                     _electronicMedicalInvoiceApiInvoker.SendElectronicMedicalInvoices(_lastElectronicMedicalInvoiceApiToken, electronicMedicalInvoices);
-                                }
 
-                                // The file on disk is replaced by the uploaded content, without
-                                // invoice details, before it is moved to the sent folder.
-                                File.WriteAllBytes(file.FullFileName, fileContent);
+                                    // Once the invoices are sent, the file on disk is replaced by
+                                    // the uploaded content, without invoice details, before it is
+                                    // moved to the sent folder.
+                                    File.WriteAllBytes(file.FullFileName, fileContent);
+                                }
                             }
                             catch (Exception ex)
                             {
                                 LoggingService.Log.Error(ex.ToString());
+                                file.ErrorDescription = "WARNING: error while sending electronic medical invoices. " + ex.Message;
                             }
                         }
 
@@ -856,8 +863,8 @@ namespace VelriTia.BusinessLayer
                             if (splitTransactionResponse.FailedTransaction != null || splitTransactionResponse.ValidTransaction != null)
                             {
                                 // When nothing is valid, any connected file's records are folded
-                                // back into this transaction. The connected file is deleted and
-                                // the whole set is re-sent as one file.
+                                // back into this transaction. The connected file is deleted from
+                                // disk and from Files, and the whole set is re-sent as one file.
                                 if (splitTransactionResponse.ValidTransaction == null)
                                 {
                                     var connectedFile = Files.Values.FirstOrDefault(x => x.ConnectedFileId == file.Id);
@@ -865,6 +872,7 @@ namespace VelriTia.BusinessLayer
                                     {
                                         AddRootObjectsToOrFromConnectedFile(postOfficeEnvironmentType, file, file.PostOfficeTransaction, isValidateOnly, previousDispositionFlag, false, true);
                                         File.Delete(connectedFile.FullFileName);
+                                        Files.Remove(Files.First(x => x.Value == connectedFile).Key);
                                         AddElectronicMedicalInvoicesToTransaction(file.PostOfficeTransaction, electronicMedicalInvoices);
                                         ProcessSplitUpload(file, postOfficeEnvironmentType, postOfficeLogin, previousDispositionFlag, isValidateOnly, file.PostOfficeTransaction, xmlGeneratorFactory);
                                     }

@@ -178,9 +178,9 @@ namespace VelriTia.BusinessLayer
                 return false;
             }
 
-            // Exactly one of the two DoH values being filled is rejected; both empty or both
-            // filled passes.
-            if (string.IsNullOrWhiteSpace(this.txtDohLogin.Text) && !string.IsNullOrWhiteSpace(this.txtDohPassword.Text) || !string.IsNullOrWhiteSpace(this.txtDohLogin.Text) && string.IsNullOrWhiteSpace(this.txtDohPassword.Text))
+            // While the DoH group is shown, exactly one of the two DoH values being filled is
+            // rejected; both empty or both filled passes.
+            if (this.groupDohCredentials.Visible && (string.IsNullOrWhiteSpace(this.txtDohLogin.Text) && !string.IsNullOrWhiteSpace(this.txtDohPassword.Text) || !string.IsNullOrWhiteSpace(this.txtDohLogin.Text) && string.IsNullOrWhiteSpace(this.txtDohPassword.Text)))
             {
                 MessageDialog.ShowErrorMessage("Login and password for DoH Personal Profile Access must have value or both have to be empty.", "Error");
                 this.txtDohLogin.Focus();

@@ -148,6 +148,51 @@ namespace VelriTia.Tests.Messenger
             Assert.Empty(Names(null));
         }
 
+        [Fact]
+        public void DownloadEClaims_keeps_a_file_that_cannot_be_moved_waiting_and_moves_the_others()
+        {
+            StoreLogin(Dha, "clinic1", "DHA-F-1");
+            StoreLogin(Dha, "clinic2", "DHA-F-2");
+            StoreLogin(Dha, "payer", "INS01");
+            Send("clinic1", "claims-a.xml", Claims("DHA-F-1", "INS01", Claim("a1")));
+            Send("clinic2", "claims-b.xml", Claims("DHA-F-2", "INS01", Claim("b1")));
+            var manager = Search(NewFolder());
+            var files = manager.Files.Values.ToDictionary(x => Path.GetFileName(x.FullFileName));
+            files["claims-a.xml"].ToDownload = files["claims-b.xml"].ToDownload = true;
+            // A file where claims-a.xml's folder should be: that folder cannot be created.
+            var blocked = Path.GetDirectoryName(files["claims-a.xml"].FullFileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(blocked));
+            File.WriteAllText(blocked, "");
+
+            manager.DownloadEClaims(Dha);
+
+            Assert.Equal(GMFileStatus.fsFailed, files["claims-a.xml"].Status);
+            Assert.Equal(GMFileStatus.fsSuccess, files["claims-b.xml"].Status);
+            Assert.True(File.Exists(files["claims-b.xml"].FullFileName));
+            Assert.Equal(new[] { "claims-a.xml" }, Names(null));
+        }
+
+        [Fact]
+        public void FileNameManager_hands_out_each_name_once_and_keeps_a_bare_name_in_the_current_folder()
+        {
+            var names = new GMFileNameManager();
+            var path = Path.Combine(WorkFolder, "claims.xml");
+            Assert.Equal(path, names.GetCorrectFileName(path));
+            Assert.Equal(Path.Combine(WorkFolder, "claims (2).xml"), names.GetCorrectFileName(path));
+
+            WriteFile("taken.xml", "");
+            var current = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(WorkFolder);
+            try
+            {
+                Assert.Equal("taken (2).xml", new GMFileNameManager().GetCorrectFileName("taken.xml"));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+            }
+        }
+
         private void SendFourFiles()
         {
             StoreLogin(Dha, "clinic1", "DHA-F-1");

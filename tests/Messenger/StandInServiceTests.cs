@@ -23,6 +23,7 @@ namespace VelriTia.Tests.Messenger
         public void UpdatePersonRegisterDetails_TakesAKnownPersonsProfileAndFailsAnUnknownPerson()
         {
             GlobalSettings.UpdatePersonRegisterDetails = true;
+            StoreLogin(PostOfficeEnvironmentTypeEnum.MohCustomTest, "other", "MF100"); // no profile credentials
             var login = StoreLogin(PostOfficeEnvironmentTypeEnum.MohCustomTest, "user", "MF100");
             login.PersonalProfile.Login = "profile";
             login.PersonalProfile.Password = "pw";

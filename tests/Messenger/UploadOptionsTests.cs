@@ -65,6 +65,28 @@ namespace VelriTia.Tests.Messenger
         }
 
         [Fact]
+        public void SplitFailedRecords_FoldsALinkedFailedFileBackWhenNothingIsValid()
+        {
+            GlobalSettings.SplitFailedRecords = true;
+            StoreLogin(PostOfficeEnvironmentTypeEnum.Prod, "user", Provider);
+            string path = WriteFile("claims.xml", Claims(Provider, "A001", Claim("C1", payer: "")));
+            string failedPath = WriteFile("claims_Failed.xml", Claims(Provider, "A001", Claim("C2", payer: "")));
+            var files = new Dictionary<int, GMFile>
+            {
+                [0] = GMFile.GetPostOfficeFile("0", path, PostOfficeEnvironmentTypeEnum.Prod),
+                [1] = GMFile.GetPostOfficeFile("1", failedPath, PostOfficeEnvironmentTypeEnum.Prod)
+            };
+            files[1].ConnectedFileId = "0";
+            var manager = UploadManager();
+
+            manager.UploadEClaimFiles(files, PostOfficeEnvironmentTypeEnum.Prod, null);
+
+            Assert.Equal(new[] { "C1", "C2" }, ClaimIds(File.ReadAllBytes(path)));
+            Assert.False(File.Exists(failedPath));
+            Assert.DoesNotContain(manager.Files.Values, x => x.FullFileName == failedPath);
+        }
+
+        [Fact]
         public void SplitFailedRecords_DoesNotSplitATransactionWithDuplicateClaimKeys()
         {
             GlobalSettings.SplitFailedRecords = true;

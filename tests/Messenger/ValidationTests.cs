@@ -17,9 +17,9 @@ namespace VelriTia.Tests.Messenger
         {
             return new List<ValidationMessage>
             {
-                new ValidationMessage("R1", ErrorTypeEnum.LATE_ERROR, "Payer \"A9\" is unknown", "Claim", "PayerID", "A9")
+                new ValidationMessage("R1", ErrorTypeEnum.LATE_ERROR, "Payer \"A9\" is unknown", "Claim", "PayerID", "A\"9")
                 {
-                    AdditionalReference = "Claim C1",
+                    AdditionalReference = "Claim C1, record 1",
                     TransactionType = TransactionTypeEnum.ClaimSubmission
                 },
                 new ValidationMessage("R2", ErrorTypeEnum.WARNING, "", "Activity", "Net", "0010")
@@ -43,7 +43,8 @@ namespace VelriTia.Tests.Messenger
                 Assert.Equal(ErrorTypeEnum.LATE_ERROR, read[0].ErrorType);
                 Assert.Equal("Payer \"A9\" is unknown", read[0].ErrorDescription);
                 Assert.Equal("PayerID", read[0].OwnerObjectPropertyName);
-                Assert.Equal("Claim C1", read[0].AdditionalReference);
+                Assert.Equal("A\"9", read[0].OwnerObjectPropertyValue);
+                Assert.Equal("Claim C1, record 1", read[0].AdditionalReference);
                 Assert.Equal(TransactionTypeEnum.ClaimSubmission, read[0].TransactionType);
                 Assert.Equal("claims.xml", read[0].FileName);
                 Assert.Equal(ErrorTypeEnum.WARNING, read[1].ErrorType);

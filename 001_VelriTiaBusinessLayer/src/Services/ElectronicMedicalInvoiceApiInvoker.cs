@@ -23,8 +23,7 @@ namespace VelriTia.BusinessLayer.Services
 
         /// <summary>
         /// The client secret is decrypted on every call, so a token request always depends on the
-        /// crypto service. The status code is never checked; an error body without access_token
-        /// yields null.
+        /// crypto service. An error status throws HttpRequestException.
         /// </summary>
         public string GetToken()
         {
@@ -37,6 +36,7 @@ namespace VelriTia.BusinessLayer.Services
                 client_id = "<client-id>",
                 client_secret = _cryptoProcessingService.DecryptValue(CLIENT_SECRET_ENCRYPTED)                
             }), Encoding.UTF8, "application/json")).Result;
+            auth0Response.EnsureSuccessStatusCode();
 
             var auth0ResultAsString = auth0Response.Content.ReadAsStringAsync().Result;
             dynamic auth0Result = JsonConvert.DeserializeObject(auth0ResultAsString);
@@ -45,8 +45,8 @@ namespace VelriTia.BusinessLayer.Services
         }
 
         /// <summary>
-        /// The response body is parsed but its content is not acted on, so a failed post does not
-        /// surface here unless parsing throws.
+        /// An error status throws HttpRequestException; the response body is parsed but its
+        /// content is not acted on.
         /// </summary>
         public void SendElectronicMedicalInvoices(string accessToken, IList<ElectronicMedicalInvoice> electronicMedicalInvoices)
         {
@@ -59,6 +59,7 @@ namespace VelriTia.BusinessLayer.Services
              {
                  NullValueHandling = NullValueHandling.Ignore
              }), Encoding.UTF8, "application/json")).Result;
+            result.EnsureSuccessStatusCode();
 
             var resultAsString = result.Content.ReadAsStringAsync().Result;
             dynamic resultAsObject = JsonConvert.DeserializeObject(resultAsString);

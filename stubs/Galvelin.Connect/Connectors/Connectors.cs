@@ -142,7 +142,8 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.PostOffices
 
         /// <summary>
         /// Looks each record up by its ID: a known one is processed and takes the profile's values where they
-        /// differ (the modified transaction); an unknown one fails with an error message. A mix also gives the
+        /// differ (the modified transaction); an unknown one fails with an error message, and so does every
+        /// record when the login has no user name or password. A mix also gives the
         /// processed and the failed records as two transactions.
         /// </summary>
         public PersonalProfileTransactionData GetPersonalProfileDetails(PersonalProfileLogin login, DohPostOfficeTransaction transaction, int numberOfAttempts)
@@ -162,9 +163,17 @@ namespace Galvelin.Connectivity.Connectors.PostOffice.Soap.PostOffices
                 XElement profile = profiles.FirstOrDefault(x => !string.IsNullOrEmpty(id) && XmlFields.GetText(x, "ID")?.Trim() == id);
                 var data = new PersonalProfileData { MemberId = id, PersonalProfileResponse = new PersonalProfileResponse { ResponseCode = ResponseCodeEnum.Processed } };
                 result.PersonalProfileDataBatch.PersonalProfileDataList.Add(data);
-                if (profile == null)
+                if (string.IsNullOrWhiteSpace(login?.Login) || string.IsNullOrWhiteSpace(login.Password))
+                {
+                    data.PersonalProfileResponse = new PersonalProfileResponse { ResponseCode = ResponseCodeEnum.LoginFailed, ErrorMessage = "No personal profile login is given." };
+                }
+                else if (profile == null)
                 {
                     data.PersonalProfileResponse = new PersonalProfileResponse { ResponseCode = ResponseCodeEnum.ValidationFailed, ErrorMessage = "No personal profile is known for the person ID " + id + "." };
+                }
+
+                if (data.PersonalProfileResponse.ResponseCode != ResponseCodeEnum.Processed)
+                {
                     result.PersonalProfileDataBatch.FailedPersonalProfileDataList.Add(data);
                     result.ErrorMessages.Add(data.PersonalProfileResponse.ErrorMessage);
                     failedNumbers.Add(number);

@@ -130,16 +130,16 @@ namespace VelriTia.BusinessLayer.Services.Repositories
 
             foreach (var message in validationMessages)
             {
-                // Only Field Value and Error Text are quoted. Error Text also has its inner quotes
-                // doubled, as CSV requires.
+                // Field Value and Error Text are always quoted, the other text fields when they
+                // hold a comma, a quote or a line break; inner quotes are doubled, as CSV requires.
                 csvReport.AppendLine(string.Format("{0},{1},{2},{3},{4},\"{5}\",{6},\"{7}\"", 
                     message.TransactionType.ToTransactionTypeAsString(),
                     message.ErrorType.ToErrorTypeAsString(),
-                    message.ValidationRuleId,
-                    message.OwnerObjectName,
-                    message.OwnerObjectPropertyName,
-                    message.OwnerObjectPropertyValue,
-                    message.AdditionalReference,
+                    ToCsvField(message.ValidationRuleId),
+                    ToCsvField(message.OwnerObjectName),
+                    ToCsvField(message.OwnerObjectPropertyName),
+                    message.OwnerObjectPropertyValue?.ToString().Replace("\"", "\"\""),
+                    ToCsvField(message.AdditionalReference),
                     message.ErrorDescription?.Replace("\"", "\"\"")));
             }
 
@@ -160,6 +160,11 @@ namespace VelriTia.BusinessLayer.Services.Repositories
             }
 
             return csvReportBytes;
+        }
+
+        private static string ToCsvField(string value)
+        {
+            return value != null && value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? "\"" + value.Replace("\"", "\"\"") + "\"" : value;
         }
 
         /// <summary>
