@@ -178,15 +178,15 @@ namespace VelriTia.BusinessLayer
             if (GlobalSettings.UpdatePersonRegisterDetails && file.PostOfficeTransaction.TransactionType == TransactionTypeEnum.DoH_PersonRegister)
             {
                 List<PostOfficeLogin> logins = GlobalSettings.GetLogins(postOfficeEnvironmentType, postOfficeLogin).ToList();
-                // If no login has personal profile credentials, the profile service is skipped and
-                // null is returned, which sends the caller down the plain regenerate path.
-                if (logins.All(x => string.IsNullOrWhiteSpace(x.PersonalProfile.Login) && string.IsNullOrWhiteSpace(x.PersonalProfile.Password)))
+                // Only the logins with personal profile credentials are asked. If no login has
+                // them, the profile service is skipped and null is returned, which sends the
+                // caller down the plain regenerate path.
+                logins.RemoveAll(x => string.IsNullOrWhiteSpace(x.PersonalProfile.Login) && string.IsNullOrWhiteSpace(x.PersonalProfile.Password));
+                if (logins.Count == 0)
                 {
                     return null;
                 }
 
-                // Only the logins with personal profile credentials are asked.
-                logins.RemoveAll(x => string.IsNullOrWhiteSpace(x.PersonalProfile.Login) && string.IsNullOrWhiteSpace(x.PersonalProfile.Password));
                 foreach (PostOfficeLogin login in logins)
                 {
                     personalProfileTransactionData = _personalProfileConnector.GetPersonalProfileDetails(new PersonalProfileLogin(postOfficeEnvironmentType, login.PersonalProfile), (DohPostOfficeTransaction)file.PostOfficeTransaction, 3);
