@@ -1,5 +1,5 @@
-// Stand-in for the messenger's global settings (Galvelin.Connect.Messenger): the connectivity settings
-// repository of part 002, read once when first used, and the messenger options as plain statics.
+// Stand-in for the messenger's global settings (Galvelin.Connect.Messenger): the connectivity
+// settings storage's ConnectivitySettingsFileRepository, read once when first used, and the messenger options as plain statics.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
