@@ -173,7 +173,7 @@ namespace VelriTia.BusinessLayer
                     }
                 }
 
-                IList<SearchFileMetaData> temp_FileList = null;
+                IList<SearchFileMetaData> allFoundFiles = null;
 
                 //  From all find transaction identities have to be excluded which are already present in previously determined file names
                 Dictionary<string, PostOfficeLogin> fileNamesTransactionIdTrackingDictionary = new();
@@ -192,21 +192,21 @@ namespace VelriTia.BusinessLayer
                         InitializePostOfficeService(login);
                     }
 
-                    IList<SearchFileMetaData> tmpResultList;
-                    GMessengerStatus reply = GetFileNamesToDownloadForLogin(PostOfficeService, login, filters, out tmpResultList, cancellationTokenSource);
+                    IList<SearchFileMetaData> loginFoundFiles;
+                    GMessengerStatus reply = GetFileNamesToDownloadForLogin(PostOfficeService, login, filters, out loginFoundFiles, cancellationTokenSource);
                     if (reply != GMessengerStatus.SUCCESS)
                     {
                         return reply;
                     }
 
-                    if (tmpResultList.IsNullOrEmpty())
+                    if (loginFoundFiles.IsNullOrEmpty())
                     {
                         LoggingService.Log.InfoFormat("No files are found for login {0}.", login.Name);
 
                         continue;
                     }
 
-                    LoggingService.Log.InfoFormat("{0} files are found for login {1}.", tmpResultList.Count, login.Name);
+                    LoggingService.Log.InfoFormat("{0} files are found for login {1}.", loginFoundFiles.Count, login.Name);
 
                     // Snapshot of the Ids already claimed by earlier logins. A file found by more
                     // than one login is kept only under the first login that returned it, so it is
@@ -215,37 +215,37 @@ namespace VelriTia.BusinessLayer
                     List<string> fileNamesTransactionId = fileNamesTransactionIdTrackingDictionary.Keys.ToList();
                     foreach (string transactionFileId in fileNamesTransactionId)
                     {
-                        SearchFileMetaData temp_FileMetaData = tmpResultList.FirstOrDefault(x => x.Id == transactionFileId);
-                        if (temp_FileMetaData != null)
+                        SearchFileMetaData fileMetaData = loginFoundFiles.FirstOrDefault(x => x.Id == transactionFileId);
+                        if (fileMetaData != null)
                         {
-                            tmpResultList.Remove(temp_FileMetaData);
+                            loginFoundFiles.Remove(fileMetaData);
                         }
                     }
 
-                    foreach (SearchFileMetaData temp_FileMetaData in tmpResultList)
+                    foreach (SearchFileMetaData fileMetaData in loginFoundFiles)
                     {
-                        // Add throws on a duplicate key, so this relies on tmpResultList holding
+                        // Add throws on a duplicate key, so this relies on loginFoundFiles holding
                         // unique Ids (grouped in GetFileNamesToDownloadForLogin) and on the
                         // removal just above having taken out every Id claimed by an earlier
                         // login.
-                        fileNamesTransactionIdTrackingDictionary.Add(temp_FileMetaData.Id, login);
+                        fileNamesTransactionIdTrackingDictionary.Add(fileMetaData.Id, login);
                     }
 
-                    TotalFoundFiles += tmpResultList.Count;
+                    TotalFoundFiles += loginFoundFiles.Count;
 
                     // Copies the list into a new List, so the Add calls below never go through the
                     // IList returned by the search, which may be read-only or fixed-size.
-                    tmpResultList = tmpResultList.ToList();
+                    loginFoundFiles = loginFoundFiles.ToList();
 
-                    if (temp_FileList == null)
+                    if (allFoundFiles == null)
                     {
-                        temp_FileList = tmpResultList;
+                        allFoundFiles = loginFoundFiles;
                     }
                     else
                     {
-                        foreach (var item in tmpResultList)
+                        foreach (var item in loginFoundFiles)
                         {
-                            temp_FileList.Add(item);
+                            allFoundFiles.Add(item);
                         }
                     }
                 }
@@ -257,7 +257,7 @@ namespace VelriTia.BusinessLayer
                 // the loop above leaves the previous collection in place.
                 _fileCollection = new FileCollection();
 
-                if (temp_FileList.IsNullOrEmpty())
+                if (allFoundFiles.IsNullOrEmpty())
                 {
                     return GMessengerStatus.SUCCESS;
                 }
@@ -272,7 +272,7 @@ namespace VelriTia.BusinessLayer
 
                 _fileCollection = new FileCollection();
 
-                foreach (SearchFileMetaData foundFileMetaData in temp_FileList)
+                foreach (SearchFileMetaData foundFileMetaData in allFoundFiles)
                 {
                     //  Check if 'Cancel' button has been pressed and
                     //  clean up objects if any defined.

@@ -327,17 +327,17 @@ namespace VelriTia.BusinessLayer
                     // dayDiff is the length of the year that starts on the renewal date, 365 or
                     // 366 days. For example, gross 1200 renewed 2020-01-01 and expiring 2020-07-01
                     // gives 1200 / 366 * 182 = 596.72.
-                    DateTime renewalDateFixForUpTo528 = contract.RenewalDate.Value.Value.AddYears(1);
-                    int dayDiff = (renewalDateFixForUpTo528 - contract.RenewalDate.Value.Value).Days;
-                    int expiryDate = (contract.ExpiryDate.Value.Value - contract.RenewalDate.Value.Value).Days;
+                    DateTime renewalDatePlusOneYear = contract.RenewalDate.Value.Value.AddYears(1);
+                    int dayDiff = (renewalDatePlusOneYear - contract.RenewalDate.Value.Value).Days;
+                    int daysToExpiry = (contract.ExpiryDate.Value.Value - contract.RenewalDate.Value.Value).Days;
                     // With a null gross premium or zero-length year this stays null; then
                     // CollectedPremium is cleared if it held a value.
-                    decimal? AnnualCalcCollectedPremium = (contract.GrossPremium / dayDiff) * expiryDate;
-                    if(AnnualCalcCollectedPremium != null) { AnnualCalcCollectedPremium = Math.Round(AnnualCalcCollectedPremium.Value, 2); };
+                    decimal? calculatedCollectedPremium = (contract.GrossPremium / dayDiff) * daysToExpiry;
+                    if(calculatedCollectedPremium != null) { calculatedCollectedPremium = Math.Round(calculatedCollectedPremium.Value, 2); }
 
-                    if (contract.CollectedPremium != AnnualCalcCollectedPremium)
+                    if (contract.CollectedPremium != calculatedCollectedPremium)
                     {
-                        contract.CollectedPremium = AnnualCalcCollectedPremium.ToSourceableNullableDecimal();
+                        contract.CollectedPremium = calculatedCollectedPremium.ToSourceableNullableDecimal();
                         isAnyChangeFound = true;
                     }
                 }

@@ -15,7 +15,7 @@ namespace VelriTia.BusinessLayer
         /// Maps each requested file name to the counter to try next, so repeated requests for one
         /// name skip suffixes already handed out.
         /// </summary>
-        private Dictionary<string, int> m_listFileNames = new Dictionary<string, int>();
+        private Dictionary<string, int> m_fileNameCounters = new Dictionary<string, int>();
 
         /// <summary>
         /// Gets correct file name.
@@ -31,7 +31,7 @@ namespace VelriTia.BusinessLayer
                 int nCounter;
                 // A name not seen before starts at 1, and 1 adds no suffix, so the plain name is
                 // tried first.
-                if (!m_listFileNames.TryGetValue(strFileName, out nCounter))
+                if (!m_fileNameCounters.TryGetValue(strFileName, out nCounter))
                 {
                     nCounter = 1;
                 }
@@ -41,15 +41,15 @@ namespace VelriTia.BusinessLayer
                 // counter comes back one past the suffix used.
                 GetCorrectFileName(ref strCorrectFileName, ref nCounter);
                 
-                if (m_listFileNames.ContainsKey(strFileName))
+                if (m_fileNameCounters.ContainsKey(strFileName))
                 {
                     // The stored counter is one past the last suffix, so the next call for this
                     // name starts after it and does not re-check lower suffixes.
-                    m_listFileNames[strFileName] = nCounter;
+                    m_fileNameCounters[strFileName] = nCounter;
                 }
                 else
                 {
-                    m_listFileNames.Add(strFileName, nCounter);
+                    m_fileNameCounters.Add(strFileName, nCounter);
                 }
                 
                 return strCorrectFileName;
@@ -96,11 +96,11 @@ namespace VelriTia.BusinessLayer
                     // With counter 1 the candidate is the original name again, so the first
                     // numbered name is " (2)". For example, if "a.txt" exists, the loop tries
                     // "a.txt" at 1 and then "a (2).txt" at 2.
-                    string strFilePrefix = "";
+                    string strFileSuffix = "";
                     if (nFileCounter > 1)
-                        strFilePrefix = string.Format(" ({0})", nFileCounter);
+                        strFileSuffix = string.Format(" ({0})", nFileCounter);
 
-                    string strNewFileName = string.Format("{0}{1}{2}", strFileNameWithOutExtension, strFilePrefix, strFileExtension);
+                    string strNewFileName = string.Format("{0}{1}{2}", strFileNameWithOutExtension, strFileSuffix, strFileExtension);
                     // A name without a folder stays in the current folder.
                     strFileName = Path.Combine(strFolderName, strNewFileName);
 

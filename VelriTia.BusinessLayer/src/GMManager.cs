@@ -173,9 +173,9 @@ namespace VelriTia.BusinessLayer
                 // instead of going direct.
                 if (!Uri.IsWellFormedUriString(strProxyAddress, UriKind.RelativeOrAbsolute))
                 {
-                    string strDescrition = "Proxy address " + strProxyAddress + " cannot be parsed.";
-                    LoggingService.Log.Error(strDescrition);
-                    throw new Exception(strDescrition);
+                    string strDescription = "Proxy address " + strProxyAddress + " cannot be parsed.";
+                    LoggingService.Log.Error(strDescription);
+                    throw new Exception(strDescription);
                 }
                 LoggingService.Log.Info($"Proxy {strProxyAddress} will be used to connect to {PostOfficeEnvironment.ServerName}.");
 

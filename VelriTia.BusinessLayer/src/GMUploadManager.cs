@@ -113,11 +113,11 @@ namespace VelriTia.BusinessLayer
 
                 Initialize();
 
-                foreach (var @gmFile in listFiles.Values)
+                foreach (var gmFile in listFiles.Values)
                 {
-                    @gmFile.Status = GMFileStatus.fsNone;
-                    @gmFile.ErrorDescription = null;
-                    @gmFile.ErrorReportFileName = null;
+                    gmFile.Status = GMFileStatus.fsNone;
+                    gmFile.ErrorDescription = null;
+                    gmFile.ErrorReportFileName = null;
                 }
 
                 Files = listFiles;
@@ -205,9 +205,9 @@ namespace VelriTia.BusinessLayer
                 }
                 // A snapshot of the keys, because a split can delete a connected file from
                 // Files; the ContainsKey check skips it.
-                foreach (int i1 in Files.Keys.ToList())
+                foreach (int key in Files.Keys.ToList())
                 {
-                    if (!Files.ContainsKey(i1)) { continue; }
+                    if (!Files.ContainsKey(key)) { continue; }
 
                     CurrentUploadingFileIndex = ++i;
                     if ((m_worker != null) && (m_worker.CancellationPending))
@@ -216,7 +216,7 @@ namespace VelriTia.BusinessLayer
                         return GMessengerStatus.CANCELLED_BY_USER;
                     }
 
-                    var file = Files[i1];
+                    var file = Files[key];
 
                     // The flag is captured before validate-only mode overwrites it, and is
                     // restored after the upload, so the file keeps its real flag.
@@ -242,13 +242,13 @@ namespace VelriTia.BusinessLayer
                     if (m_worker != null)
                     {
                         // Fire delegate
-                        int fileHandled = (int)(((double)CurrentUploadingFileIndex / Files.Count) * 100);
-                        if (fileHandled > 100)
+                        int progress = (int)(((double)CurrentUploadingFileIndex / Files.Count) * 100);
+                        if (progress > 100)
                         {
-                            fileHandled = 100;
+                            progress = 100;
                         }
 
-                        m_worker.ReportProgress(fileHandled);
+                        m_worker.ReportProgress(progress);
                     }
                 }
 
@@ -292,7 +292,7 @@ namespace VelriTia.BusinessLayer
             var connectedFile = Files.Values.FirstOrDefault(x => x.ConnectedFileId == file.Id);
             if (connectedFile != null)
             {
-                bool isRootObjectWasRemoved = false;
+                bool isRootObjectRemoved = false;
                 int rootObjectCount = 0;
 
                 if (file.PostOfficeTransaction is DohPostOfficeTransaction originalDohTransaction &&
@@ -302,15 +302,15 @@ namespace VelriTia.BusinessLayer
                     {
                         // Person register records are matched by member Id; all other transactions
                         // are matched by record Id.
-                        var connectedDHATransactionRootObject =
+                        var connectedRootObject =
                             originalDohTransaction is Galvelin.Connect.Transactions.Haad.PersonRegisterTransaction ?
                                 connectedDohTransaction.RootObjects.FirstOrDefault(x => x.Member.Id == dohTransactionRootObject.Member.Id) :
                                 connectedDohTransaction.RootObjects.FirstOrDefault(x => x.Id == dohTransactionRootObject.Id);
 
-                        if (connectedDHATransactionRootObject != null)
+                        if (connectedRootObject != null)
                         {
-                            connectedDohTransaction.RootObjects.Remove(connectedDHATransactionRootObject);
-                            isRootObjectWasRemoved = true;
+                            connectedDohTransaction.RootObjects.Remove(connectedRootObject);
+                            isRootObjectRemoved = true;
                             rootObjectCount = connectedDohTransaction.RootObjects.Count;
                         }
                     }
@@ -323,15 +323,15 @@ namespace VelriTia.BusinessLayer
                     {
                         // For DHA, both person and member register transactions match by member
                         // Id.
-                        var connectedDHATransactionRootObject =
+                        var connectedRootObject =
                             originalDhaTransaction is Galvelin.Connect.Dha.Transactions.PersonRegisterTransaction || originalDhaTransaction is MemberRegisterTransaction ?
                                 connectedDhaTransaction.RootObjects.FirstOrDefault(x => x.Member.Id == dhaTransactionRootObject.Member.Id) :
                                 connectedDhaTransaction.RootObjects.FirstOrDefault(x => x.Id == dhaTransactionRootObject.Id);
 
-                        if (connectedDHATransactionRootObject != null)
+                        if (connectedRootObject != null)
                         {
-                            connectedDhaTransaction.RootObjects.Remove(connectedDHATransactionRootObject);
-                            isRootObjectWasRemoved = true;
+                            connectedDhaTransaction.RootObjects.Remove(connectedRootObject);
+                            isRootObjectRemoved = true;
                             rootObjectCount = connectedDhaTransaction.RootObjects.Count;
                         }
                     }
@@ -342,19 +342,19 @@ namespace VelriTia.BusinessLayer
                 {
                     foreach (var ksaTransactionRootObject in originalKsaTransaction.RootObjects)
                     {
-                        var connectedDHATransactionRootObject =
+                        var connectedRootObject =
                             connectedKsaTransaction.RootObjects.FirstOrDefault(x => x.Id == ksaTransactionRootObject.Id);
 
-                        if (connectedDHATransactionRootObject != null)
+                        if (connectedRootObject != null)
                         {
-                            connectedKsaTransaction.RootObjects.Remove(connectedDHATransactionRootObject);
-                            isRootObjectWasRemoved = true;
+                            connectedKsaTransaction.RootObjects.Remove(connectedRootObject);
+                            isRootObjectRemoved = true;
                             rootObjectCount = connectedKsaTransaction.RootObjects.Count;
                         }
                     }
                 }
 
-                if (isRootObjectWasRemoved)
+                if (isRootObjectRemoved)
                 {
                     if (rootObjectCount == 0)
                     {
@@ -385,7 +385,7 @@ namespace VelriTia.BusinessLayer
             var connectedFile = !isAddedFromValidState ? Files.Values.FirstOrDefault(x => x.ConnectedFileId == file.Id) : Files.Values.FirstOrDefault(x => x.Id == file.ConnectedFileId);
             if (connectedFile != null && File.Exists(connectedFile.FullFileName))
             {
-                bool isRootObjectWasRemoved = false;
+                bool isRootObjectAdded = false;
                 int rootObjectCount = 0;
 
                 if (transaction is DohPostOfficeTransaction originalDohTransaction &&
@@ -398,7 +398,7 @@ namespace VelriTia.BusinessLayer
                             if (originalDohTransaction.RootObjects.FirstOrDefault(x => x.Id == connectedDohTransactionRootObject.Id) == null)
                             {
                                 originalDohTransaction.AddRootObject(connectedDohTransactionRootObject);
-                                isRootObjectWasRemoved = true;
+                                isRootObjectAdded = true;
                                 rootObjectCount = originalDohTransaction.RootObjects.Count;
                             }
                         }
@@ -410,7 +410,7 @@ namespace VelriTia.BusinessLayer
                             if (connectedDohTransaction.RootObjects.FirstOrDefault(x => x.Id == dohTransactionRootObject.Id) == null)
                             {
                                 connectedDohTransaction.AddRootObject(dohTransactionRootObject);
-                                isRootObjectWasRemoved = true;
+                                isRootObjectAdded = true;
                                 rootObjectCount = connectedDohTransaction.RootObjects.Count;
                             }
                         }
@@ -427,7 +427,7 @@ namespace VelriTia.BusinessLayer
                             if (originalDhaTransaction.RootObjects.FirstOrDefault(x => x.Id == connectedDhaTransactionRootObject.Id) == null)
                             {
                                 originalDhaTransaction.AddRootObject(connectedDhaTransactionRootObject);
-                                isRootObjectWasRemoved = true;
+                                isRootObjectAdded = true;
                                 rootObjectCount = originalDhaTransaction.RootObjects.Count;
                             }
                         }
@@ -439,7 +439,7 @@ namespace VelriTia.BusinessLayer
                             if (connectedDhaTransaction.RootObjects.FirstOrDefault(x => x.Id == dhaTransactionRootObject.Id) == null)
                             {
                                 connectedDhaTransaction.AddRootObject(dhaTransactionRootObject);
-                                isRootObjectWasRemoved = true;
+                                isRootObjectAdded = true;
                                 rootObjectCount = connectedDhaTransaction.RootObjects.Count;
                             }
                         }
@@ -456,7 +456,7 @@ namespace VelriTia.BusinessLayer
                             if (originalKsaTransaction.RootObjects.FirstOrDefault(x => x.Id == connectedKsaTransactionRootObject.Id) == null)
                             {
                                 originalKsaTransaction.AddRootObject(connectedKsaTransactionRootObject);
-                                isRootObjectWasRemoved = true;
+                                isRootObjectAdded = true;
                                 rootObjectCount = originalKsaTransaction.RootObjects.Count;
                             }
                         }
@@ -468,7 +468,7 @@ namespace VelriTia.BusinessLayer
                             if (connectedKsaTransaction.RootObjects.FirstOrDefault(x => x.Id == ksaTransactionRootObject.Id) == null)
                             {
                                 connectedKsaTransaction.AddRootObject(ksaTransactionRootObject);
-                                isRootObjectWasRemoved = true;
+                                isRootObjectAdded = true;
                                 rootObjectCount = connectedKsaTransaction.RootObjects.Count;
                             }
                         }
@@ -482,7 +482,7 @@ namespace VelriTia.BusinessLayer
                     File.Delete(file.FullFileName);
                 }
 
-                if (isRootObjectWasRemoved)
+                if (isRootObjectAdded)
                 {
                     // In validate-only mode the saved file must carry the flag it had before
                     // validation. The validation flag is swapped out for the save and put back
@@ -693,16 +693,16 @@ namespace VelriTia.BusinessLayer
                 {
                     // Logins are tried in order until one gets OK or a cancel reply. The last
                     // login's reply is the one that counts.
-                    foreach (var tempLogin in logins)
+                    foreach (var login in logins)
                     {
                         // The post office service is built once, from the first login used. Later
                         // logins reuse it.
                         if (PostOfficeService == null)
                         {
-                            InitializePostOfficeService(tempLogin);
+                            InitializePostOfficeService(login);
                         }
 
-                        var succeed = false;
+                        var isMemberRegister = false;
                         switch (postOfficeEnvironmentType)
                         {
                             case PostOfficeEnvironmentTypeEnum.TestMembers:
@@ -711,13 +711,13 @@ namespace VelriTia.BusinessLayer
                                 // Member register content goes to the members service only in
                                 // these environments. Everything else uses the general post office
                                 // service.
-                                succeed = GMFile.IsMemberRegisterTransaction(fileContent);
+                                isMemberRegister = GMFile.IsMemberRegisterTransaction(fileContent);
                                 break;
                         }
 
-                        if (succeed)
+                        if (isMemberRegister)
                         {
-                            DhaMembersUploadResponse dhaMembersResponse = DhaMembersPostOfficeService.UploadTransaction(tempLogin, fileContent);
+                            DhaMembersUploadResponse dhaMembersResponse = DhaMembersPostOfficeService.UploadTransaction(login, fileContent);
                             file.WebServiceReplyCode = (int)dhaMembersResponse.ResponseCode;
                             file.PostOfficeFileId = dhaMembersResponse.FileId;
                             webServiceReplyError = dhaMembersResponse.ErrorMessage;
@@ -726,7 +726,7 @@ namespace VelriTia.BusinessLayer
                         else
                         {
                             var uploadingSettings = new UploadingSettings(Path.GetFileName(file.FullFileName), fileContent);
-                            var response = PostOfficeService.UploadTransaction(tempLogin, uploadingSettings);
+                            var response = PostOfficeService.UploadTransaction(login, uploadingSettings);
                             webServiceReplyError = response.ErrorMessage;
                             webServicesWrongDatasetByteContent = response.ErrorReport;
                             file.WebServiceReplyCode = (int)response.ResponseCode;
@@ -831,7 +831,7 @@ namespace VelriTia.BusinessLayer
                         {
                             file.Status = GMFileStatus.fsFailed;
                         }
-                        else if (!GMPostUploadFactory.GetPostDownloadManager().ReportTransactionFileSubmitted(Path.GetFileName(file.FullFileName), newFileName, out string responseErrorMessage) && !string.IsNullOrEmpty(responseErrorMessage))
+                        else if (!GMPostUploadFactory.GetPostUploadManager().ReportTransactionFileSubmitted(Path.GetFileName(file.FullFileName), newFileName, out string responseErrorMessage) && !string.IsNullOrEmpty(responseErrorMessage))
                         {
                             file.ErrorDescription = "WARNING: " + responseErrorMessage;
                         }
@@ -849,7 +849,7 @@ namespace VelriTia.BusinessLayer
                             .ForPostOfficeEnvironmentType(GlobalSettings.DefaultPostOfficeEnvironment)
                             .SetTimeout(TimeSpan.FromMinutes(5))
                             .BuildWithCustomConnectivitySettings(GlobalSettings.ConnectivitySettingsRepository.ConnectivitySettings);
-                        foreach (var persistentLogin in logins)
+                        foreach (var login in logins)
                         {
                             var splitter = new TransactionSplitter(officeConnector, new XmlEnvironmentFactory());
                             if (originalFilePreValidationResult?.ValidPostOfficeTransaction != null)
@@ -859,7 +859,7 @@ namespace VelriTia.BusinessLayer
 
                             // The pre-validated valid part is split when there is one, renamed to
                             // this file's name; otherwise the whole transaction is split.
-                            var splitTransactionResponse = splitter.SplitTransaction(persistentLogin, originalFilePreValidationResult?.ValidPostOfficeTransaction ?? file.PostOfficeTransaction);
+                            var splitTransactionResponse = splitter.SplitTransaction(login, originalFilePreValidationResult?.ValidPostOfficeTransaction ?? file.PostOfficeTransaction);
                             if (splitTransactionResponse.FailedTransaction != null || splitTransactionResponse.ValidTransaction != null)
                             {
                                 // When nothing is valid, any connected file's records are folded
@@ -1033,10 +1033,10 @@ namespace VelriTia.BusinessLayer
         {
             if (!electronicMedicalInvoices.IsNullOrEmpty())
             {
-                var transactionAddedFromEmi = transaction as ClaimSubmissionTransaction;
-                if (transactionAddedFromEmi != null)
+                var claimSubmissionTransaction = transaction as ClaimSubmissionTransaction;
+                if (claimSubmissionTransaction != null)
                 {
-                    foreach (var rootObject in transactionAddedFromEmi.RootObjects)
+                    foreach (var rootObject in claimSubmissionTransaction.RootObjects)
                     {
                         var electronicMedicalInvoice = electronicMedicalInvoices.FirstOrDefault(x =>
                             x.ClaimId == (string)rootObject.Id &&

@@ -330,14 +330,14 @@ namespace VelriTia.BusinessLayer
                 {
                     // The textbox forces upper case, so codes reach the repositories upper-cased.
                     var licenses = this.txtHealthAuthorityLicenses.Text.Trim().Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    var thereIsAtLeastOneTpaLicense = false;
+                    var thereIsAtLeastOneTpaOrPayerLicense = false;
                     foreach (var license in licenses)
                     {
                         // One TPA or payer code is enough to show the DoH group; the loop stops at
                         // the first match.
                         if (Falcon.Shafafiya.TpaLicensesRepository.IsCodeValid(license) || Falcon.Shafafiya.PayerLicensesRepository.IsCodeValid(license))
                         {
-                            thereIsAtLeastOneTpaLicense = true;
+                            thereIsAtLeastOneTpaOrPayerLicense = true;
 
                             // Height changes only on a hidden-to-shown transition, so repeated
                             // text edits never grow the form twice.
@@ -354,7 +354,7 @@ namespace VelriTia.BusinessLayer
 
                     // No qualifying code remains, so a shown group is hidden and its height
                     // removed.
-                    if (!thereIsAtLeastOneTpaLicense && this.groupDohCredentials.Visible)
+                    if (!thereIsAtLeastOneTpaOrPayerLicense && this.groupDohCredentials.Visible)
                     {
                         this.groupDohCredentials.Visible = false;
                         this.Height -= this.groupDohCredentials.Height;

@@ -135,8 +135,8 @@ namespace VelriTia.BusinessLayer
         {
             try
             {
-                bool bAdminDetails = GMLoginManager.LoginDetailsExist(false);
-                if (!bAdminDetails)
+                bool bLoginDetailsExist = GMLoginManager.LoginDetailsExist(false);
+                if (!bLoginDetailsExist)
                     return GMessengerStatus.ERROR_POST_OFFICE_CREDENTIALS_DO_NOT_EXIST;
 
                 return GMessengerStatus.SUCCESS;

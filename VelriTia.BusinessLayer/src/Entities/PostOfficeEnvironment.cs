@@ -36,10 +36,10 @@ namespace VelriTia.BusinessLayer.Entities
         {
             // Add throws on a duplicate key, so two enum values mapping to the same string would
             // make the first access fail on every thread.
-            var _allEnvironmentTypes = new Dictionary<string, PostOfficeEnvironmentType>();
+            var allEnvironmentTypes = new Dictionary<string, PostOfficeEnvironmentType>();
             foreach (PostOfficeEnvironmentType env in Enum.GetValues(typeof(PostOfficeEnvironmentType)))
-                _allEnvironmentTypes.Add(env.ToPostOfficeEnvironmentTypeAsString(), env);
-            return _allEnvironmentTypes;
+                allEnvironmentTypes.Add(env.ToPostOfficeEnvironmentTypeAsString(), env);
+            return allEnvironmentTypes;
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace VelriTia.BusinessLayer.FolderManager
         /// <summary>
         /// Constant defining the minimum length for file name permitted by PostOffice.
         /// </summary>
-        public const int MIN_FILE_NAME_LENGHT = 13;
+        public const int MIN_FILE_NAME_LENGTH = 13;
         /// <summary>
         /// Zero-padded ISO order, so folder names sort by date as text, e.g. 2024-03-07 before
         /// 2024-11-02.

@@ -9,10 +9,9 @@ namespace VelriTia.BusinessLayer.PostUpload
         /// Returns the appropriate  Post Upload Manager.
         /// </summary>
         /// <returns></returns>
-        public static IPostUploadManager GetPostDownloadManager()
+        public static IPostUploadManager GetPostUploadManager()
         {
-            // Always builds a new default manager per call; no other implementation is chosen,
-            // despite the method name.
+            // Always builds a new default manager per call; no other implementation is chosen.
             return new GMPostUploadDefaultManager();
         }
     }

@@ -16,7 +16,7 @@ namespace VelriTia.BusinessLayer.Services
         /// </summary>
         public bool Validate(PostOfficeTransaction transaction)
         {
-            if (transaction is Galvelin.Connect.Transactions.DohPostOfficeTransaction policyPostOfficeTransaction)
+            if (transaction is Galvelin.Connect.Transactions.DohPostOfficeTransaction dohPostOfficeTransaction)
             {
 
                 // Claims and remittance advice are duplicates when the same Id and ProviderId pair
@@ -25,7 +25,7 @@ namespace VelriTia.BusinessLayer.Services
                 if (transaction.TransactionType == Galvelin.Connect.TransactionTypeEnum.Claim ||
                     transaction.TransactionType == Galvelin.Connect.TransactionTypeEnum.RemittanceAdvice)
                 {
-                    return policyPostOfficeTransaction.RootObjects
+                    return dohPostOfficeTransaction.RootObjects
                         .GroupBy(x => new { Id = x.Id.Value, ProviderId = x.ProviderId.Value })
                         .Select(obj => new { Data = obj.Key, Count = obj.Count() })
                         .Where(obj => obj.Count > 1 && !string.IsNullOrWhiteSpace(obj.Data.Id)).ToList().IsNullOrEmpty();                    
@@ -34,7 +34,7 @@ namespace VelriTia.BusinessLayer.Services
                 {
                     // Actual claims data is keyed on the member Id alone; a null Member or Id
                     // throws rather than returning false.
-                    return policyPostOfficeTransaction.RootObjects
+                    return dohPostOfficeTransaction.RootObjects
                         .GroupBy(x => new { x.Member.Id.Value })
                         .Select(obj => new { Data = obj.Key, Count = obj.Count() })
                         .Where(obj => obj.Count > 1 && !string.IsNullOrWhiteSpace(obj.Data.Value)).ToList().IsNullOrEmpty();
