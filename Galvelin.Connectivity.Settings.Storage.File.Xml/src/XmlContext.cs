@@ -163,7 +163,7 @@ namespace Galvelin.Connectivity.Settings.Storage.File.Xml
 
         private static string ConvertRawStorageToXmlRepresentation(IRawConnectivityProperties storage)
         {
-            $"Convert Connectivity settings to version {2}".ToLog(Level.Debug);
+            "Convert Connectivity settings to version 2".ToLog(Level.Debug);
             using (var stringWriter = new StringWriter())
             {
                 // The writer must be disposed before the text is read so everything is flushed

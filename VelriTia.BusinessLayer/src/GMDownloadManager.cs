@@ -179,7 +179,7 @@ namespace VelriTia.BusinessLayer
                 Dictionary<string, PostOfficeLogin> fileNamesTransactionIdTrackingDictionary = new();
 
                 IList<PostOfficeLogin> logins = GlobalSettings.GetLogins(postOfficeEnvironmentType, postOfficeLogin);
-                LoggingService.Log.Info($"Getting list of files started...");
+                LoggingService.Log.Info("Getting list of files started...");
 
                 foreach (var login in logins)
                 {
@@ -250,7 +250,7 @@ namespace VelriTia.BusinessLayer
                     }
                 }
 
-                LoggingService.Log.Info($"Getting list of files ended.");
+                LoggingService.Log.Info("Getting list of files ended.");
 
                 // The collection is reset after all logins have been searched, so an empty or
                 // failed search clears the list from any earlier run. A failure returned inside
@@ -303,9 +303,9 @@ namespace VelriTia.BusinessLayer
                         return GMessengerStatus.ERROR_DOWNLOAD_FOLDER_DOES_NOT_EXIST;
                     }
 
-                    // Check file name length. If it exceeds 260 symbols add '~' short file name sufix
+                    // Check file name length. If it exceeds 260 symbols add '~' short file name suffix
                     string fileFullName = Path.Combine(strDownloadFolder, fileShortName);
-                    if (fileFullName.Length > 260)
+                    if (fileFullName.Length > GMFile.MAX_FILE_NAME_LENGTH)
                     {
                         int lengthOfName = Math.Min(Path.GetFileNameWithoutExtension(fileShortName).Length, 6);
 
@@ -512,7 +512,7 @@ namespace VelriTia.BusinessLayer
 
                         if (m_worker != null)
                         {
-                            int progress = (int)(((double)counter / (double)_fileCollection.FilesCount) * 100.0);
+                            int progress = (int)(((double)counter / _fileCollection.FilesCount) * 100.0);
                             if (progress > 100)
                             {
                                 progress = 100;
@@ -683,7 +683,7 @@ namespace VelriTia.BusinessLayer
 
                 XmlRepositoryFactory xmlRepositoryFactory = GlobalSettings.IsKsaVersion
                     ? new KsaXmlRepositoryFactory()
-                    : PostOfficeEnvironment.IsHaadEnvironment(postOfficeEnvironmentType) == true
+                    : PostOfficeEnvironment.IsHaadEnvironment(postOfficeEnvironmentType)
                         ? new XmlRepositoryFactory()
                         : new DhaXmlRepositoryFactory();
 

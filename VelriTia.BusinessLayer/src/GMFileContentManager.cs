@@ -223,7 +223,7 @@ namespace VelriTia.BusinessLayer
                             file.ErrorReportFileExtension = FileExtensionType.Zip;
                             // The report is written under an "_Error Reports" folder next to the
                             // source file, with a .zip extension.
-                            file.ErrorReportFileName = Path.GetDirectoryName(file.FullFileName) + "\\_Error Reports\\Upload Report for " + Path.GetFileName(file.FullFileName) + FileExtension.GetFileExtension(file.ErrorReportFileExtension);
+                            file.ErrorReportFileName = Path.GetDirectoryName(file.FullFileName) + "\\" + GMUploadManager.ERROR_SUBFOLDER + "\\Upload Report for " + Path.GetFileName(file.FullFileName) + FileExtension.GetFileExtension(file.ErrorReportFileExtension);
 
                             List<ValidationMessage> validationMessages = new List<ValidationMessage>();
                             foreach (string errorMessage in personalProfileTransactionData.ErrorMessages)

@@ -571,7 +571,7 @@ namespace VelriTia.BusinessLayer
                 // Integer division truncates before the compare, so the limit is 6,000,000 bytes:
                 // 6,999,999 bytes gives 6 and fails, 5,999,999 gives 5 and passes. Member register
                 // environments are never size-checked.
-                if (Convert.ToDouble(fileInfo.Length / 1000000) >= 6 && postOfficeEnvironmentType != PostOfficeEnvironmentTypeEnum.TestMembers && postOfficeEnvironmentType != PostOfficeEnvironmentTypeEnum.LiveMembers)
+                if (fileInfo.Length / 1000000 >= 6 && postOfficeEnvironmentType != PostOfficeEnvironmentTypeEnum.TestMembers && postOfficeEnvironmentType != PostOfficeEnvironmentTypeEnum.LiveMembers)
                 {
                     file.Status = GMFileStatus.fsFailed;
                     file.ErrorDescription = "The file exceeds the 6MB size limit for uploading.";

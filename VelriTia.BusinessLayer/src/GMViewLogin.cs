@@ -94,7 +94,7 @@ namespace VelriTia.BusinessLayer
                 this.Login = new PostOfficeLogin(postOfficeEnvironmentType, this.txtLogin.Text, this.txtPassword.Text).SetLicenses(this.txtHealthAuthorityLicenses.Text);
                 // ResourceUrl is set only for the custom test environment; other environments keep
                 // whatever PostOfficeLogin gives them.
-                if ((PostOfficeEnvironment.IsCustomTestEnvironment(postOfficeEnvironmentType)))
+                if (PostOfficeEnvironment.IsCustomTestEnvironment(postOfficeEnvironmentType))
                 {
                     this.Login.ResourceUrl = this.txtCustomPostOfficeWebServiceUri.Text;
                 }
