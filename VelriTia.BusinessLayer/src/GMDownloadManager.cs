@@ -45,7 +45,7 @@ namespace VelriTia.BusinessLayer
 
         private BackgroundWorker m_worker;
 
-        private readonly GMFileNameManager m_fileManager = new GMFileNameManager();
+        private readonly GMFileNameManager m_fileNameManager = new GMFileNameManager();
 
         private FileCollection _fileCollection;
 
@@ -595,7 +595,7 @@ namespace VelriTia.BusinessLayer
 
                 // The target name is adjusted before the download, and the temp file name below is
                 // taken from it.
-                file.FullFileName = m_fileManager.GetCorrectFileName(file.FullFileName);
+                file.FullFileName = m_fileNameManager.GetCorrectFileName(file.FullFileName);
 
                 InitializePostOfficeService(file.Login);
                 LoggingService.Log.InfoFormat("Calling DownloadTransactionFile() file id {0}.", file.Id);

@@ -67,9 +67,9 @@ namespace Galvelin.Connectivity.Settings.Storage.File.Xml.Converters
             var search = SearchSettingsConverter.ToJson(settings.SearchSettings);
             var logins = LoginsSettingsConverter.ToJson(settings.LoginsSettings, toVersion);
             var proxy = ProxySettingsConverter.ToJson(settings.ProxySettings);
-            var wcs = WebServiceSettingsConverter.ToJson(settings.WebServiceSettings);
+            var webService = WebServiceSettingsConverter.ToJson(settings.WebServiceSettings);
             // Additional settings are always written as an empty JSON object.
-            var other = "{}";
+            var additional = "{}";
 
             var storage = this._storageFactory.Create();
             storage.Version = toVersion;
@@ -78,8 +78,8 @@ namespace Galvelin.Connectivity.Settings.Storage.File.Xml.Converters
             storage.SearchSettingsJson = search;
             storage.LoginsSettingsJson = logins;
             storage.ProxySettingsJson = proxy;
-            storage.WebServiceSettingsJson = wcs;
-            storage.AdditionalSettingsJson = other;
+            storage.WebServiceSettingsJson = webService;
+            storage.AdditionalSettingsJson = additional;
 
             return storage;
         }
