@@ -600,13 +600,13 @@ namespace VelriTia.BusinessLayer
                 InitializePostOfficeService(file.Login);
                 LoggingService.Log.InfoFormat("Calling DownloadTransactionFile() file id {0}.", file.Id);
 
-                Stopwatch sw1 = new Stopwatch();
-                sw1.Start();
+                Stopwatch sw = new Stopwatch();
+                sw.Start();
                 DownloadResponse rsp = PostOfficeService.DownloadTransaction(file.Login, file.Id);
                 file.WebServiceReplyCode = (int)rsp.ResponseCode;
-                sw1.Stop();
+                sw.Stop();
 
-                TimeSpan ts = sw1.Elapsed;
+                TimeSpan ts = sw.Elapsed;
                 LoggingService.Log.DebugFormat(
                     "DIAGNOSTICS. Download time for file id {0}: {1:00}:{2:00}:{3:00}.{4:000}",
                     file.Id, ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
